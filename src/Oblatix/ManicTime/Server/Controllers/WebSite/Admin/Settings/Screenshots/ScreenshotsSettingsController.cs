@@ -1,0 +1,73 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Screenshots.Settings;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.Screenshots;
+
+[Route("ui-api/screenshotsSettings")]
+[Authorize]
+public class ScreenshotsSettingsController : Controller
+{
+    private readonly IAuthorizationTokenAccessor _authorizationTokenAccessor;
+    private readonly IGlobalAppSettingsSnapshot _appSettingsSnapshot;
+    private readonly GlobalAppSettings _globalAppSettings;
+    
+    public ScreenshotsSettingsController(IAuthorizationTokenAccessor authorizationTokenAccessor, IGlobalAppSettingsSnapshot appSettingsSnapshot, GlobalAppSettings globalAppSettings)
+    {
+        _authorizationTokenAccessor = authorizationTokenAccessor;
+        _appSettingsSnapshot = appSettingsSnapshot;
+        _globalAppSettings = globalAppSettings;
+    }
+
+    [HttpGet("")]
+    public ScreenshotsSettingsViewModel GetScreenshotsSettings(CancellationToken cancellationToken)
+    {
+        var snapshot = _globalAppSettings.GetSnapshot();
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditScreenshotsSettings);
+        ScreenshotsSettings screenshotsSettings = snapshot.GetScreenshotsSettings();
+        if (snapshot.AuthenticationType() != "OpenIdConnect")
+        {
+            return new ScreenshotsSettingsViewModel()
+            {
+                Enabled = screenshotsSettings.Enabled,
+                KeepDays = screenshotsSettings.KeepDays,
+                Dir = screenshotsSettings.Dir
+            };
+        }
+        return new ScreenshotsSettingsViewModel()
+        {
+            Enabled = screenshotsSettings.Enabled
+        };
+    }
+    
+    [HttpPost("")]
+    public async Task SaveScreenshotsSettings(bool screenshotsEnabled, string path, bool isPathDefault, int? daysLimitValue)
+    {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditScreenshotsSettings);
+        if (_appSettingsSnapshot.AuthenticationType() != "OpenIdConnect")
+        {
+            if (screenshotsEnabled)
+            {
+                using var globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
+                globalAppSettingsUpdater.SetScreenshotsSettings(new ScreenshotsSettings(true, isPathDefault ? null : path, null, daysLimitValue, true));
+                await globalAppSettingsUpdater.CommitAsync(CancellationToken.None);
+            }
+            else
+            {
+                using var globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
+                globalAppSettingsUpdater.SetScreenshotsEnabled(screenshotsEnabled);
+                await globalAppSettingsUpdater.CommitAsync(CancellationToken.None);
+            }
+        }
+    }
+}
+public class ScreenshotsSettingsViewModel
+{
+        public bool Enabled { get; set; }
+        public string Dir { get; set; }
+        public int? KeepDays { get; set; }
+}

@@ -1,0 +1,48 @@
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Server;
+
+public class ErrorHelper
+{
+    private readonly ITimelineService _timelineService;
+    private readonly IUserDatabase _userDatabase;
+
+    public ErrorHelper(ITimelineService timelineService, IUserDatabase userDatabase)
+    {
+        _timelineService = timelineService;
+        _userDatabase = userDatabase;
+    }
+
+    public async Task<string?> CreateTimelineErrorMessageAsync(Exception ex, string timelineKey, CancellationToken cancellationToken)
+    {
+        var tuple = await CreateTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+        if (tuple == null)
+        {
+            return $"Error on timeline {timelineKey}. {ex}";
+        }
+
+        return $"Error on timeline {tuple.Item1}, {tuple.Item2}, {tuple.Item3}, {tuple.Item4}. {ex}";
+    }
+
+    private async Task<Tuple<string, string, string, string>?> CreateTimelineAsync(string timelineKey, CancellationToken cancellationToken)
+    {
+        try
+        {
+            var timeline = await _timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+            if (timeline == null)
+            {
+                return null;
+            }
+
+            var owner = (await _userDatabase.GetUsersAsync(cancellationToken, timeline.OwnerId).ConfigureAwait(false)).SingleOrDefault();
+            return Tuple.Create<string, string, string, string>(timelineKey, owner == null ? "" : owner.DisplayName, timeline.GetDeviceDisplayName(null), timeline.Schema.Type.Name);
+        }
+        catch (Exception ex)
+        {
+            ApplicationLog.WriteError(ex);
+            return null;
+        }
+    }
+}

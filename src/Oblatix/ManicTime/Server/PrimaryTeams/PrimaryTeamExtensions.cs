@@ -1,0 +1,14 @@
+using Oblatix.ManicTime.Shared.Teams;
+
+namespace Oblatix.ManicTime.Server.PrimaryTeams;
+
+public static class PrimaryTeamExtensions
+{
+    /// <summary>
+    /// Only a membership with no environment qualifies the team as primary for the user.
+    /// </summary>
+    public static bool CanBePrimaryTeamForUser(this Team team, int userId)
+    {
+        return team.Members.Any(a => a.UserId == userId && a.EnvironmentId == null);
+    }
+}
