@@ -36,7 +36,7 @@ internal class LanguageSettings {
                 this.culture = value;
                 // A new culture gets a fresh key provider, and the signature and encrypted key are
                 // cleared so the getters build them again for the new key.
-                this.keyProvider = XmlCrypto.xcn();
+                this.keyProvider = XmlCrypto.CreateRsaProvider();
                 this.signature = null;
                 this.encryptedKey = null;
             }
@@ -51,9 +51,9 @@ internal class LanguageSettings {
         set {
             // The range check runs before anything is cleared, so an out-of-range value leaves the
             // object as it was.
-            if (((value < ConstantDecoder.yyt(7)) 
-                        || (value > ConstantDecoder.yyt(8)))) {
-                throw new System.ArgumentOutOfRangeException(StringLookup.yyn(36586), StringLookup.yyn(36572));
+            if (((value < ConstantDecoder.GetInt(7)) 
+                        || (value > ConstantDecoder.GetInt(8)))) {
+                throw new System.ArgumentOutOfRangeException(StringLookup.GetString(36586), StringLookup.GetString(36572));
             }
 
             // Only a real change clears the signature and encrypted key, so setting the same level
@@ -97,10 +97,10 @@ internal class LanguageSettings {
     public int DefaultIndex {
         get {
             if ((this.isDefault == false)) {
-                return ConstantDecoder.yyt(9);
+                return ConstantDecoder.GetInt(9);
             }
             else {
-                return ConstantDecoder.yyt(10);
+                return ConstantDecoder.GetInt(10);
             }
         }
     }
@@ -142,7 +142,7 @@ internal class LanguageSettings {
     public virtual void LoadFromXml(string xml) {
         // The string is parsed as an XML fragment, and DTD processing is prohibited for this
         // reader.
-        System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(xml, (System.Xml.XmlNodeType)ConstantDecoder.yyt(2), null);
+        System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(xml, (System.Xml.XmlNodeType)ConstantDecoder.GetInt(2), null);
         reader.DtdProcessing = System.Xml.DtdProcessing.Prohibit;
         this.ReadXml(reader);
         reader.Close();
@@ -170,11 +170,11 @@ internal class LanguageSettings {
                 // Each element name is sorted first by its length and then by its first character,
                 // and only after that compared with the full expected name; a name that passes the
                 // length and character tests but differs still throws below.
-                switch ((elementName.Length - ConstantDecoder.yyt(11))) {
+                switch ((elementName.Length - ConstantDecoder.GetInt(11))) {
                     case 0:
-                        first = elementName[ConstantDecoder.yyt(0)];
-                        if ((first == ConstantDecoder.yyt(12))) {
-                            if ((elementName == StringLookup.yyn(36507))) {
+                        first = elementName[ConstantDecoder.GetInt(0)];
+                        if ((first == ConstantDecoder.GetInt(12))) {
+                            if ((elementName == StringLookup.GetString(36507))) {
                                 // The level read from XML goes into the field directly, so the
                                 // Level range check does not run and the signature and encrypted
                                 // key are not cleared.
@@ -182,32 +182,32 @@ internal class LanguageSettings {
                                 continue;
                             }
                         }
-                        else if ((first == ConstantDecoder.yyt(13))) {
-                            if ((elementName == StringLookup.yyn(36531))) {
+                        else if ((first == ConstantDecoder.GetInt(13))) {
+                            if ((elementName == StringLookup.GetString(36531))) {
                                 this.name = reader.ReadElementString();
                                 continue;
                             }
                         }
-                        else if ((first == ConstantDecoder.yyt(14))) {
-                            if ((elementName == StringLookup.yyn(36519))) {
+                        else if ((first == ConstantDecoder.GetInt(14))) {
+                            if ((elementName == StringLookup.GetString(36519))) {
                                 // The key is loaded into the provider this object already holds,
                                 // so the provider is not replaced.
-                                XmlCrypto.xcg(this.keyProvider, reader, StringLookup.yyn(36519));
+                                XmlCrypto.ReadRsaKeyXml(this.keyProvider, reader, StringLookup.GetString(36519));
                                 continue;
                             }
                         }
 
                         break;
                     case 4:
-                        first = elementName[ConstantDecoder.yyt(0)];
-                        if ((first == ConstantDecoder.yyt(15))) {
-                            if ((elementName == StringLookup.yyn(36479))) {
-                                this.signature = XmlCrypto.xcd(reader, StringLookup.yyn(36479));
+                        first = elementName[ConstantDecoder.GetInt(0)];
+                        if ((first == ConstantDecoder.GetInt(15))) {
+                            if ((elementName == StringLookup.GetString(36479))) {
+                                this.signature = XmlCrypto.ReadNamedBase64Element(reader, StringLookup.GetString(36479));
                                 continue;
                             }
                         }
-                        else if ((first == ConstantDecoder.yyt(13))) {
-                            if ((elementName == StringLookup.yyn(36495))) {
+                        else if ((first == ConstantDecoder.GetInt(13))) {
+                            if ((elementName == StringLookup.GetString(36495))) {
                                 // Writing the field directly keeps the key provider, signature and
                                 // encrypted key that were loaded with the same document.
                                 this.culture = reader.ReadElementString();
@@ -217,28 +217,28 @@ internal class LanguageSettings {
 
                         break;
                     case 5:
-                        if ((elementName == StringLookup.yyn(36463))) {
-                            this.encryptedKey = XmlCrypto.xcd(reader, StringLookup.yyn(36463));
+                        if ((elementName == StringLookup.GetString(36463))) {
+                            this.encryptedKey = XmlCrypto.ReadNamedBase64Element(reader, StringLookup.GetString(36463));
                             continue;
                         }
 
                         break;
                     case 8:
-                        if ((elementName == StringLookup.yyn(36440))) {
+                        if ((elementName == StringLookup.GetString(36440))) {
                             this.isEnabled = bool.Parse(reader.ReadElementString());
                             continue;
                         }
 
                         break;
                     case 1:
-                        if ((elementName == StringLookup.yyn(36368))) {
+                        if ((elementName == StringLookup.GetString(36368))) {
                             this.displayMode = ((ViewMode)(System.Enum.Parse(typeof(ViewMode), reader.ReadElementString())));
                             continue;
                         }
 
                         break;
                     case 2:
-                        if ((elementName == StringLookup.yyn(36843))) {
+                        if ((elementName == StringLookup.GetString(36843))) {
                             this.isDefault = bool.Parse(reader.ReadElementString());
                             continue;
                         }
@@ -250,7 +250,7 @@ internal class LanguageSettings {
             // Any child element that no case above accepted ends the read with an
             // InvalidOperationException carrying the element name.
             string text;
-            text = StringLookup.yyn(36814);
+            text = StringLookup.GetString(36814);
             
             throw new System.InvalidOperationException(string.Format(text, reader.Name));
         }
@@ -260,45 +260,45 @@ internal class LanguageSettings {
     }
 
     public virtual void WriteXml(System.Xml.XmlWriter writer, bool includePrivateData) {
-        writer.WriteStartElement(StringLookup.yyn(36681));
-        writer.WriteElementString(StringLookup.yyn(36654), this.Name);
+        writer.WriteStartElement(StringLookup.GetString(36681));
+        writer.WriteElementString(StringLookup.GetString(36654), this.Name);
         // Culture is written only when private data is requested; a document written without it
         // loads with the culture unchanged.
         if ((includePrivateData != false)) {
-            writer.WriteElementString(StringLookup.yyn(36642), this.Culture);
+            writer.WriteElementString(StringLookup.GetString(36642), this.Culture);
         }
 
-        XmlCrypto.xcf(this.KeyProvider, writer, StringLookup.yyn(36626), includePrivateData);
+        XmlCrypto.WriteRsaKeyXml(this.KeyProvider, writer, StringLookup.GetString(36626), includePrivateData);
         
         // Reading Signature and EncryptedKey through their properties, not the fields, lets
         // KeyInitializer.xaz fill whichever one is null before it is Base64-encoded.
-        writer.WriteElementString(StringLookup.yyn(35061), System.Convert.ToBase64String(this.Signature));
-        writer.WriteElementString(StringLookup.yyn(36614), System.Convert.ToBase64String(this.EncryptedKey));
-        writer.WriteElementString(StringLookup.yyn(35045), this.Level.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        writer.WriteElementString(StringLookup.GetString(35061), System.Convert.ToBase64String(this.Signature));
+        writer.WriteElementString(StringLookup.GetString(36614), System.Convert.ToBase64String(this.EncryptedKey));
+        writer.WriteElementString(StringLookup.GetString(35045), this.Level.ToString(System.Globalization.CultureInfo.InvariantCulture));
         
         // IsEnabled and DisplayMode are written only when they differ from their default values,
         // so reading such a document leaves those fields untouched.
         if ((this.IsEnabled != false)) {
-            writer.WriteElementString(StringLookup.yyn(34969), this.IsEnabled.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteElementString(StringLookup.GetString(34969), this.IsEnabled.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         if ((this.DisplayMode != default(ViewMode))) {
-            writer.WriteElementString(StringLookup.yyn(34949), this.DisplayMode.ToString());
+            writer.WriteElementString(StringLookup.GetString(34949), this.DisplayMode.ToString());
         }
 
         // IsDefault is written only when it is false.
         if ((this.IsDefault == false)) {
-            writer.WriteElementString(StringLookup.yyn(34936), this.IsDefault.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            writer.WriteElementString(StringLookup.GetString(34936), this.IsDefault.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         writer.WriteEndElement();
     }
     
     public LanguageSettings() {
-        this.level = ConstantDecoder.yyt(7);
+        this.level = ConstantDecoder.GetInt(7);
         // isDefault starts as the result of comparing a decoded constant with zero, and the key
         // provider is created at once, so KeyProvider is never null after construction.
-        this.isDefault = (ConstantDecoder.yyt(2) != 0);
-        this.keyProvider = XmlCrypto.xcn();
+        this.isDefault = (ConstantDecoder.GetInt(2) != 0);
+        this.keyProvider = XmlCrypto.CreateRsaProvider();
     }
 }

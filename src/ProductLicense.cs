@@ -16,6 +16,7 @@ class ProductLicense : License
     public override string LicenseKey => _licenseKey;
     public string ProductName => _username;
     public int Quantity => _quantity;
+    public int UserCount => _quantity;
 
     public override void Dispose()
     {

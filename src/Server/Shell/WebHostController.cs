@@ -115,12 +115,18 @@ public class WebHostController
 
         try
         {
-            Console.WriteLine("ManicTime Server " + SystemInfo.Current.ApplicationVersionString + " started.");
+            ConsoleWriter.Info("ManicTime Server " + SystemInfo.Current.ApplicationVersionString + " started.");
             StorageConfigurationStartupService.DefaultProviderName = "SQLite";
             ScreenshotStorageConfigurationService.DefaultProviderName = "LocalDisk";
 
             var autofacConfigurator = AutofacConfiguratorFactory.Create(_appSettings, startupArguments);
             _serviceProvider = autofacConfigurator.Configure();
+            _startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
+            if (start)
+            {
+                _startupServiceController.StartAllServicesAsync(CancellationToken.None).GetAwaiter().GetResult();
+            }
+
             _webHost = _serviceProvider.GetRequiredService<IWebHost>();
             _webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);
             return start && _webHost.Start() ? _webHost.Url : null;
@@ -136,6 +142,17 @@ public class WebHostController
                 ApplicationLog.WriteInfo("Minimum activity date: {0}", minActivityDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             }
         }
+    }
+
+    /// <summary>
+    /// The run of the Windows service: starts the server and returns when the token is cancelled;
+    /// the service stops it.
+    /// </summary>
+    public void Start(CancellationToken cancellationToken)
+    {
+        var url = Initialize<Startup>(new ServerStartupArguments(), [], start: true);
+        ConsoleWriter.Info("Listening on " + url);
+        cancellationToken.WaitHandle.WaitOne();
     }
 
     public void Shutdown()

@@ -9,61 +9,16 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 
 using Oblatix.ManicTime.Shared.Users;
-using Oblatix.ManicTime.Server.SystemInformation;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Users;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.TimeProviders;
 
 namespace Oblatix.ManicTime.Server.Users;
 
 public partial class UserService : IUserService
 {
     public Task<ServerUser> ForgetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-        => GenerateSecret();
-
-    public Task<ServerUser> ResetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-        => GenerateSecret();
-
-    public Task<ServerUser> ResetPasswordHardAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-        => GenerateSecret();
-
-    public Task ChangeUserEmailAsync(int userId, string email, CancellationToken cancellationToken)
-    {
-        // Checked before the lookup starts, so a null e-mail throws straight to the caller instead
-        // of coming back as a faulted task.
-        email = email ?? throw new ArgumentNullException(nameof(email));
-
-        // Single throws unless exactly one user has this id. Reading t.Result in a continuation
-        // rethrows any earlier failure wrapped in an AggregateException.
-        return GetUsersAsync(
-            userFilter: u => u.Id == userId,
-            cancellationToken: cancellationToken
-        ).ContinueWith(t => t.Result.Single(), cancellationToken)
-        .ContinueWith(t => {
-            var user = t.Result;
-            user.Email = email;
-
-            return SaveUserAsync(user, cancellationToken);
-        }, cancellationToken)
-        .Unwrap();
-    }
-
-    public Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
-        => userStorage.RemoveAllExpiredPasswordResetsAsync(cancellationToken);
-
-    /// <summary>
-    /// Same lookup rule as the e-mail change: exactly one user with this id must exist.
-    /// </summary>
-    public Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
-        => GetUsersAsync(
-            userFilter: u => u.Id == userId,
-            cancellationToken: cancellationToken
-        )
-        .ContinueWith(t => t.Result.Single(), cancellationToken)
-        .ContinueWith(t => {
-            var user = t.Result;
-
-            user.LastMailSendError = mailError;
-            return SaveUserAsync(user, cancellationToken);
-        }, cancellationToken)
-        .Unwrap();
+        => GenerateSecret(manicTimeUser, cancellationToken);
 
     [SupportedOSPlatform("windows")]
     Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
@@ -146,40 +101,9 @@ public partial class UserService : IUserService
                     ActiveDirectoryMachineName = machineName
                 };
 
-                return SaveUserAsync(user, cancellationToken);
+                return _userDatabase.SaveAsync(user, cancellationToken);
         }, cancellationToken)
         .Unwrap();
-
-    /// <summary>
-    /// The work-time settings are deleted only after the user delete completes. The continuation
-    /// runs even if that delete faulted.
-    /// </summary>
-    Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
-        => userStorage.DeleteManicTimeUserAsync(user, cancellationToken)
-        .ContinueWith(t => DeleteCustomWorkTimeSettingsAsync(user.Id, cancellationToken), cancellationToken)
-        .Unwrap();
-
-    /// <summary>
-    /// Settings, then history exceptions, then history, one after another. Each step starts when
-    /// the one before it finishes, whatever its outcome.
-    /// </summary>
-    Task DeleteCustomWorkTimeSettingsAsync(int userId, CancellationToken cancellationToken)
-        => userStorage.DeleteAllCustomWorkTimeSettingsAsync(userId, cancellationToken)
-        .ContinueWith(t => userStorage.DeleteAllCustomWorkTimeSettingsHistoryExceptionsAsync(userId, cancellationToken), cancellationToken)
-        .Unwrap()
-        .ContinueWith(t => userStorage.DeleteAllCustomWorkTimeSettingsHistoryAsync(userId, cancellationToken), cancellationToken)
-        .Unwrap();
-
-    Task DeleteUserTimelinesAsync(int userId, CancellationToken cancellationToken)
-        => singleTimelineOwnerCache.GetOrCreateCacheAsync(cancellationToken)
-        .ContinueWith(
-            timelineUsersTask => timelineUsersTask.Result.GetTimelinesForUserAsync(
-                ownerId: userId,
-                cancellationToken: cancellationToken
-            ),
-            cancellationToken
-        ).Unwrap();
-
 
     public IUserSource CreateUserSource(
         string username,
@@ -199,23 +123,6 @@ public partial class UserService : IUserService
         passwordResetSecret
     );
 
-    /// <summary>
-    /// Reloads the user by id so the deactivation works on the stored record rather than the
-    /// passed-in copy. The deactivation time is the server's local time.
-    /// </summary>
-    public Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
-    {
-        return GetUsersAsync(
-            userFilter: u => u.Id == serverUser.Id,
-            cancellationToken: cancellationToken
-        ).ContinueWith(t => t.Result.Single(), cancellationToken)
-        .ContinueWith(t => DeactivateAsync(t.Result, DateTimeOffset.Now, cancellationToken), cancellationToken)
-        .Unwrap();
-    }
-
-    public Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
-        => appSettings.Value.GetLicenseEnforcerInstance().IsUserCountBelowLicenseLimitAsync(cancellationToken);
-
     public async Task<Dictionary<int, IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(
         IEnumerable<ServerUser> users,
         int currentUserId,
@@ -231,7 +138,7 @@ public partial class UserService : IUserService
 
         // Subscribers fill the result on the event object while the event is published, so it is
         // read only after the await.
-        await eventManager.PublishEvent(
+        await _eventManager.PublishEvent(
             GetAllowedOperationsEvent.GetAllowedOperationsEventName,
             getAllowedOperationsEvent,
             cancellationToken
@@ -250,11 +157,44 @@ public partial class UserService : IUserService
         var getAllowedOperationsResult = await GetAllowedOperationsAsync([user], currentUserId, cancellationToken);
 
         // A user missing from the result is treated as having no allowed operations.
-        if (!getAllowedOperationsResult.TryGetValue(user.Id, out var allowedOperationSet))
+        if (!getAllowedOperationsResult.TryGetValue(user.UserId, out var allowedOperationSet))
         {
             return false;
         }
 
         return allowedOperationSet.Contains(serverUserOperation);
+    }
+
+    /// <summary>
+    /// Answers GetAllowedOperationsEvent with the rules that IsOperationAllowedAsync uses.
+    /// </summary>
+    private async Task SetAllowedOperationsAsync(GetAllowedOperationsEvent getAllowedOperationsEvent, CancellationToken cancellationToken)
+    {
+        var authenticationType = _globalAppSettings.GetSnapshot().AuthenticationType();
+        var isUserCountBelowLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
+        var builder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(authenticationType, getAllowedOperationsEvent.Request.CurrentUserId, isUserCountBelowLimit));
+        getAllowedOperationsEvent.GetAllowedOperationsResult = new GetAllowedOperationsResult(builder.GetAllowedOperations(getAllowedOperationsEvent.Request.Users));
+    }
+
+    /// <summary>
+    /// Stores a new password-reset secret, encrypted, with the time it was made.
+    /// </summary>
+    private async Task<ServerUser> GenerateSecret(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
+    {
+        var serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken).ConfigureAwait(false))
+            .SingleOrDefault() ?? throw new UserNotFoundException();
+
+        var user = serverUser with
+        {
+            PasswordResetSecret = TripleDesCipher.Encrypt(_tokenGenerator.Generate()),
+            PasswordResetDate = Clock.System.DateTimeNow()
+        };
+        return await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
+    }
+
+    [SupportedOSPlatform("windows")]
+    private static Task<(string MachineName, PrincipalContext Context)> GetMachineAndContextOrThrowAsync()
+    {
+        return Task.Run(() => (Environment.MachineName, new PrincipalContext(ContextType.Domain)));
     }
 }

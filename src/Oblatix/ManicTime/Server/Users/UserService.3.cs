@@ -1,10 +1,6 @@
 using Autofac;
-using Oblatix.ManicTime.Server.AppSettings;
-using Oblatix.ManicTime.Server.Authentication.Models;
-using Oblatix.ManicTime.Server.Authentication.Windows.Providers;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Users;
 using Oblatix.ManicTime.Server.Mailing;
-using Oblatix.ManicTime.Server.ProductivityAndCategories.ProductivityReportServices;
 using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Licensing;
@@ -43,7 +39,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             var snapshot = user.UserType switch
             {
-                "ManicTime" => user.Update(email, user.Name, email, null),
+                "ManicTime" => user.Update(email, user.DisplayName, email, null),
 
                 // for Windows user, only change stored email
                 "Windows" => user.Update(user.Username, user.DisplayName, user.UserKey, email),

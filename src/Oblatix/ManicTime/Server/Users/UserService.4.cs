@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Server.Reports;
 using Oblatix.ManicTime.Server.Settings;
-using Oblatix.ManicTime.Server.UserGroups;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Exceptions;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Profiling;
@@ -44,7 +41,7 @@ namespace Oblatix.ManicTime.Server.Users
             // stays deleted, and a repeated call returns early at the Deleted check.
             serverUser = await _userDatabase.SaveAsync(serverUser.Delete(), cancellationToken).ConfigureAwait(false);
 
-            await RemoveAllUserReferencesAsync(serverUser, cancellationToken).ConfigureAwait(false);
+            await RemoveAllUserReferences(serverUser, cancellationToken).ConfigureAwait(false);
         }
 
         async Task RemoveUserWorkTimesAsync(int userId, CancellationToken cancellationToken)

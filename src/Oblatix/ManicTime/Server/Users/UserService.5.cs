@@ -1,13 +1,8 @@
 using System.Collections.Concurrent;
 using System.Security.Principal;
 using Autofac;
-using Oblatix.ManicTime.Server.AccessControl;
-using Oblatix.ManicTime.Server.Configuration;
 using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Debug;
-using Oblatix.ManicTime.Shared.Exceptions;
 using Oblatix.ManicTime.Shared.Licensing;
-using Oblatix.ManicTime.Shared.Policies;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 
@@ -20,7 +15,7 @@ namespace Oblatix.ManicTime.Server.Users
             using var _ = Profiler.Task($"{nameof(UserService)}.{nameof(GetOrCreateUserAsync)}");
 
             using var mutex = await _getOrCreateUserLock
-                .LockAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken)
+                .AcquireAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken)
                 .ConfigureAwait(false);
 
 
@@ -62,7 +57,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             if (user.Username != (userSource.Username ?? ""))
             {
-                user = await _userDatabase.SaveAsync(user.Update(userSource.Username ?? "", user.Name, user.UserKey, null), cancellationToken).ConfigureAwait(false);
+                user = await _userDatabase.SaveAsync(user.Update(userSource.Username ?? "", user.DisplayName, user.UserKey, null), cancellationToken).ConfigureAwait(false);
             }
 
             return new GetOrCreateUserResult(user, true);

@@ -23,7 +23,7 @@ namespace Oblatix.ManicTime.Server.Users {
                 .ConfigureAwait(false);
 
             foreach (var user in users.Where((a) => a.Deleted)) {
-                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+                await RemoveAllUserReferences(user, cancellationToken).ConfigureAwait(false);
             }
         }
 

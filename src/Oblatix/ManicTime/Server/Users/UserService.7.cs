@@ -2,16 +2,13 @@ using System.Data.Common;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Mailing;
 using Oblatix.ManicTime.Server.Notifications;
-using Oblatix.ManicTime.Server.Productivity;
-using Oblatix.ManicTime.Server.ProductivityAndCategories.Configuration;
-using Oblatix.ManicTime.Server.ProductivityAndCategories.Database;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Server.Teams;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.Time;
+using Oblatix.ManicTime.Shared.Users;
 using Microsoft.Extensions.Options;
 
 namespace Oblatix.ManicTime.Server.Users;
@@ -73,7 +70,7 @@ public partial class UserService : IUserService
                 }
             }
 
-            await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            await RemoveUserWorkTimesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 
             await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);
 

@@ -7,11 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Crypto;
-using Oblatix.ManicTime.Shared.Extensions;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.Text;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users
@@ -29,7 +26,7 @@ namespace Oblatix.ManicTime.Server.Users
 				foreach (var (username, candidates) in result) {
 					var windowsUser = _globalAppSettings.GetSnapshot().AuthenticationType() == "Windows" ? _windowsUserFinder.Find(username) : null;
 
-					var activeUser = windowsUser != null ? (candidates.SingleOrDefault(x => x.UserKey == windowsUser.Sid) ?? candidates[0]) : candidates[0];
+					var activeUser = windowsUser != null ? (candidates.SingleOrDefault(x => x.UserKey == windowsUser.UserKey) ?? candidates[0]) : candidates[0];
 					int number = 0;
 					foreach (var disabledOrWindowsUser in candidates.Where(x => x != activeUser)) {
 						var newName = disabledOrWindowsUser.Username + "_old" + (number == 0 ? "" : number.ToString());

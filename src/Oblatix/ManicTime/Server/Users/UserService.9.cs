@@ -1,5 +1,4 @@
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.Services;
 using Oblatix.ManicTime.Shared.Users;
 
 using System;

@@ -1,6 +1,5 @@
 using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.ManicTime.Server.Mailing.Mails;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.Screenshots;
@@ -9,20 +8,16 @@ using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.AsyncHelpers;
 using Oblatix.ManicTime.Shared.Expressions.Values;
-using Oblatix.ManicTime.Shared.Localization;
 using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
-using Oblatix.ManicTime.Shared.Notifications;
-using Oblatix.ManicTime.Shared.Notifications.Methods;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories;
-using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Security;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.Users.Plugins;
 using Oblatix.ManicTime.Shared.Utils;
-using Oblatix.ManicTime.ViewModels.Users;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System.Runtime.Versioning;
@@ -61,6 +56,7 @@ namespace Oblatix.ManicTime.Server.Users
         private readonly AssignmentUpdaterFactory _assignmentUpdaterFactory;
         private readonly TimeProvider _timeProvider;
         private readonly LicenseInfoProvider _licenseReader;
+        private readonly EventManager _eventManager;
 
         public UserService(
             IUserDatabase userDatabase,
@@ -106,15 +102,8 @@ namespace Oblatix.ManicTime.Server.Users
             // This is resolved from the container once, at construction, and is not a constructor
             // parameter. If it is not registered, building this service throws.
             _licenseReader = serviceProvider.GetRequiredService<LicenseInfoProvider>();
-        }
-
-        public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
-        {
-            // This uses the same "0" key as the cleanup and Active Directory transactions, so a
-            // delete never runs in the middle of an identifier rewrite.
-            using var lockAcquisition = await _getOrCreateUserLock.AcquireAsync("0", cancellationToken);
-
-            await _userDatabase.DeleteAsync(userId, cancellationToken);
+            _eventManager = serviceProvider.GetRequiredService<EventManager>();
+            _eventManager.Subscribe<GetAllowedOperationsEvent>(GetAllowedOperationsEvent.GetAllowedOperationsEventName, SetAllowedOperationsAsync);
         }
 
         public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
@@ -172,7 +161,7 @@ namespace Oblatix.ManicTime.Server.Users
                     // The first part of ensuring unique identifiers is to rename usernames before
                     // any other identifier exists.
 
-                    await RenameDuplicateUsernamesAsync(cancellationToken);
+                    await RenameDuplicateUsernames(cancellationToken);
 
                     // Now we ensure that unique identifiers get deleted if both the user and the
                     // unique identifier user exist.
@@ -373,100 +362,6 @@ namespace Oblatix.ManicTime.Server.Users
             }
         }
 
-        /// <summary>
-        /// Every source is locked and added in one database call, so a batch is created together
-        /// under a single lock.
-        /// </summary>
-        public async Task<ServerUser[]> GetOrCreateUsersAsync(
-            IEnumerable<IUserSource> userSources,
-            CancellationToken cancellationToken
-        )
-        {
-            ServerUser[] users;
-
-            // We lock user creation and user identifier creation together because there might
-            // be a collision in too many newly created users on which we'll have to do the same
-            // database operation, so if there is a new user and then there are user identifiers
-            // which us more than one, it would cause a collision and require either a lock
-            // anyway or to try adding again, so it's better to do the lock early.
-
-            using (
-                await _getOrCreateUserLock.AcquireAsync(
-                    userSources.Select(u => u.ToJson()).ToSortedStringArray(),
-                    cancellationToken
-                )
-            )
-            {
-                // AddAsync returns the stored users. For an existing user it returns that user,
-                // because GetOrCreateUserAsync relies on the find-then-create step.
-                users = await _userDatabase.AddAsync(userSources, cancellationToken);
-            }
-
-            return users;
-        }
-
-        /// <summary>
-        /// The lookup and the creation share one lock, so two concurrent calls with the same
-        /// identifying entries cannot both decide the user is new and create it twice.
-        /// </summary>
-        public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(
-            IUserSource userSource,
-            CancellationToken cancellationToken
-        )
-        {
-            ServerUser user;
-            bool newlyCreatedUser;
-
-            try
-            {
-                // There might be a collision when calling it when creating a user, so we're
-                // locking and unlocking it here.
-
-                using (
-                    await _getOrCreateUserLock.AcquireAsync(
-                        userSource.ExclusivelyIdentifyingEntries.ToSortedStringArray(),
-                        cancellationToken
-                    )
-                )
-                {
-                    var userFromUniqueIdentifiers = await _userDatabase.FindAsync(
-                        userSource.ExclusivelyIdentifyingEntries,
-                        cancellationToken
-                    );
-
-                    // This is decided before creation, so a user found here is reported as
-                    // existing even if a later step changes it.
-                    newlyCreatedUser = userFromUniqueIdentifiers is null;
-
-                    user = userFromUniqueIdentifiers ?? await CreateUserAsync(userSource, cancellationToken);
-                }
-
-                return newlyCreatedUser
-                    ? GetOrCreateUserResult.NewUserCreated
-                    : GetOrCreateUserResult.UserAlreadyExsited;
-            }
-            catch (Exception ex)
-            {
-                // Every exception ends in Failed rather than propagating. A warning is logged only
-                // when Handle reports the exception as handled. The log lists the entries in the
-                // form { ["identifier"] = "value", ... }.
-                if (ex.Handle(out var handled))
-                {
-                    _logger.LogWarning(
-                        handled,
-                        "{EntityName} failed to be created from unique identifiers. {PluginDataToInclude}",
-                        "User",
-                        (
-                            from entry in userSource.ExclusivelyIdentifyingEntries
-                            select $"[\"{entry.UniqueIdentifier}\"] = \"{entry.Value}\""
-                        )?.Apply(entries => $" {{ {string.Join(", ", entries)} }}")
-                    );
-                }
-            }
-
-            return GetOrCreateUserResult.Failed;
-        }
-
         public async Task<ServerUser> GetAsync(
             IUserSource userSource,
             CancellationToken cancellationToken
@@ -481,131 +376,6 @@ namespace Oblatix.ManicTime.Server.Users
 
             // This throws when no user matches the identifying entries.
             return userFromUniqueIdentifiers.ThrowIfNull();
-        }
-
-        public async Task<ServerUser> CreateUserAsync(
-            IUserSource manicTimeUser,
-            CancellationToken cancellationToken
-        )
-        {
-            // A single source goes through the batch path, so it takes the batch lock keyed by its
-            // own JSON.
-            var createdUser = await GetOrCreateUsersAsync(
-                [manicTimeUser],
-                cancellationToken
-            );
-
-            // This returns null if the database returns an empty array.
-            return createdUser.FirstOrDefault();
-        }
-
-        public async Task<ServerUser> UnlockUserAsync(
-            IUserSource user,
-            CancellationToken cancellationToken
-        )
-        {
-            var updatedUser = await GetAsync(user, cancellationToken);
-
-            // "is not false" treats both true and null as deleted, so an unknown state is also
-            // written back as not deleted.
-            if (updatedUser.Deleted is not false)
-            {
-                try
-                {
-                    // The deleted flag travels as an extra identifying entry with the text
-                    // "False", and CreateUserAsync stores it.
-                    user = user.SetExclusivelyIdentifyingEntries(
-                        user.ExclusivelyIdentifyingEntries.Append(
-                            new UserIdentifierListEntry(
-                                new UniqueIdentifier("user", "deleted"),
-                                $"False"
-                            )
-                        )
-                    );
-
-                    updatedUser = await CreateUserAsync(user, cancellationToken);
-                }
-                catch (Exception)
-                {
-                    // If the account was created in the mean time by someone it returns a
-                    // deletion error, so we need to get the value as it is now
-                    updatedUser = await GetAsync(user, cancellationToken);
-                }
-            }
-
-            // Either path can yield null, so this turns a missing user into an exception instead
-            // of a null result.
-            return updatedUser.ThrowIfNull();
-        }
-
-        public async Task<ServerUser> LockUserAsync(
-            IUserSource user,
-            CancellationToken cancellationToken
-        )
-        {
-            var updatedUser = await GetAsync(user, cancellationToken);
-
-            // "is not true" treats false and null alike, so an unknown state is locked as well.
-            if (updatedUser.Deleted is not true)
-            {
-                try
-                {
-                    // The original source is kept unchanged so that the fallback read below uses
-                    // the caller's entries without the appended flag.
-                    var updatedUserSource = user.SetExclusivelyIdentifyingEntries(
-                        user.ExclusivelyIdentifyingEntries.Append(
-                            new UserIdentifierListEntry(
-                                new UniqueIdentifier(
-                                    UniqueIdentifierValues.User.Key,
-                                    UniqueIdentifierValues.User.Deleted
-                                ),
-                                $"True"
-                            )
-                        )
-                    );
-
-                    // This writes the "True" deleted flag through the same get-or-create path used
-                    // for unlocking.
-                    updatedUser = await CreateUserAsync(updatedUserSource, cancellationToken);
-                }
-                catch (Exception)
-                {
-                    // If the account was created in the mean time by someone it returns a
-                    // deletion error, so we need to get the value as it is now
-                    updatedUser = await GetAsync(user, cancellationToken);
-                }
-            }
-
-            return updatedUser.ThrowIfNull();
-        }
-
-        /// <summary>
-        /// A null primaryTeamId is passed on unchanged to the database call.
-        /// </summary>
-        public async Task<ServerUser> SetPrimaryTeamAsync(
-            int userId,
-            int? primaryTeamId,
-            CancellationToken cancellationToken = default
-        )
-        {
-            try
-            {
-                var updatedUser = await _userDatabase.SetUserPrimaryTeamAsync(
-                    userId,
-                    primaryTeamId,
-                    cancellationToken
-                );
-
-                return updatedUser;
-            }
-            catch (Exception e)
-            {
-                // The failure is logged here and then rethrown wrapped, so callers see a generic
-                // exception with the original as InnerException.
-                _logger.LogError(e, "Setting user's primary team wasn't possible.");
-
-                throw new Exception("Setting user's primary team wasn't possible.", e);
-            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Runtime.Versioning;
 using System.Security.Principal;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Users;
+using Oblatix.ManicTime.Shared.Users.Plugins;
 
 namespace Oblatix.ManicTime.Server.Users;
 
@@ -16,6 +17,8 @@ public class WindowsUser : IUserSource
     public string UserKey { get; }
 
     public string Username { get; }
+
+    public string AccountName => Username;
 
     public WindowsUser(string securityId, string username,
         Func<string, CancellationToken, Task<UserDetails?>>? getUserDetailsBySidAsync = null)
@@ -47,4 +50,9 @@ public class WindowsUser : IUserSource
             : default;
         return userDetails;
     }
-} 
+
+    public Task<IUserIdentifierListEntry[]> ToUserIdentifiersAsync()
+    {
+        return Task.FromResult<IUserIdentifierListEntry[]>([IUserIdentifier.WindowsIdentity(AccountName)]);
+    }
+}

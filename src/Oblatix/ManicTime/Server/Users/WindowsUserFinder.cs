@@ -105,4 +105,15 @@ public class WindowsUserFinder : IWindowsUserFinder
             return null;
         }
     }
-} 
+
+    /// <summary>
+    /// The Windows account of the user: by its security id when it has one, else by its name.
+    /// </summary>
+    public Task<WindowsUser?> FindByMatchingIdentifiersAsync(ServerUser user, CancellationToken cancellationToken)
+    {
+        if (!OperatingSystem.IsWindows())
+            throw new PlatformNotSupportedException("Windows accounts can only be looked up on Windows.");
+
+        return Task.Run(() => string.IsNullOrEmpty(user.Sid) ? Find(user.WindowsIdentity ?? user.Username) : FindBySecurityId(user.Sid), cancellationToken);
+    }
+}

@@ -1,6 +1,6 @@
 using System.Reactive.Linq;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Core;
+using Microsoft.Extensions.Logging;
 
 namespace Oblatix.ManicTime.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 

@@ -111,6 +111,11 @@ public class SetupController : Controller
         return Json(configFile, new JsonSerializerSettings { Formatting = Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, ContractResolver = new CamelCasePropertyNamesContractResolver() });
     }
     
+    private static DeploymentFileDto? GetDeploymentContent(IGlobalAppSettingsSnapshot globalAppSettings)
+    {
+        return DeploymentFileHelper.Read(globalAppSettings.DataDir());
+    }
+
     [SupportedOSPlatform("windows")]
     private bool CheckWindowsUser(string domain, string user, string password)
     {

@@ -1,0 +1,5 @@
+internal enum LicenseKeyKind
+{
+    None,
+    Standard
+}

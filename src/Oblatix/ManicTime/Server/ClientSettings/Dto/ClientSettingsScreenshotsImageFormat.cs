@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Server.ClientSettings.Dto;
+
+public enum ClientSettingsScreenshotsImageFormat
+{
+}

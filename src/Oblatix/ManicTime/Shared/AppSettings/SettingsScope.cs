@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public sealed record SettingsScope(string Type, string Id);

@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Shared.ConsoleWriting;
+
+public enum ConsoleWriterEntryType
+{
+    Info,
+    Warning,
+    Error
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.DataExport;
+
+public enum ExportDateTimeFormat
+{
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.DocumentDb;
+
+public sealed record DocumentMetadata(string Id, DateTime UpdatedUtcTime);

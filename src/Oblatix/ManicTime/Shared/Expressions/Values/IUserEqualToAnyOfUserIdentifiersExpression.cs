@@ -1,0 +1,8 @@
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Shared.Expressions.Values;
+
+public interface IUserEqualToAnyOfUserIdentifiersExpression
+{
+    bool Matches(ServerUser user);
+}

@@ -1,0 +1,19 @@
+namespace Oblatix.ManicTime.Shared.Helpers;
+
+public static class StringExtensions
+{
+    public static string ToCamelCase(this string value)
+    {
+        return string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value[1..];
+    }
+
+    public static string ToPascalCase(this string value)
+    {
+        return string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value[1..];
+    }
+
+    public static bool EqualsIgnoringCase(this string? value, string? other)
+    {
+        return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+    }
+}

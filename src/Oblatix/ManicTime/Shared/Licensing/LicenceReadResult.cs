@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Licensing;
+
+internal sealed record LicenceReadResult(ProductLicense License);

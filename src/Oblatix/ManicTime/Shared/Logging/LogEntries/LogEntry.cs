@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.Logging.LogEntries;
+
+public abstract class LogEntry
+{
+}

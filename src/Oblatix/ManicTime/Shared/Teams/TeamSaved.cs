@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Teams;
+
+public sealed record TeamSaved(Team Team);

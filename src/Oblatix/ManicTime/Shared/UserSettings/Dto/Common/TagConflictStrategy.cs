@@ -1,0 +1,5 @@
+namespace Oblatix.ManicTime.Shared.UserSettings.Dto.Common;
+
+public enum TagConflictStrategy
+{
+}

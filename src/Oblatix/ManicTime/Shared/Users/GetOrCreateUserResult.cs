@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public sealed record GetOrCreateUserResult(ServerUser ServerUser, bool UserExisted);

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public sealed record UserDetails(string? Name, string? Email);

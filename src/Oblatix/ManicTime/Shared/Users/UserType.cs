@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public enum UserType
+{
+    Manictime = 1,
+    Windows = 2
+}

@@ -1,0 +1,5 @@
+internal enum OneTimeLicenseStorageType
+{
+    Trial,
+    Licensed
+}

@@ -1,0 +1,4 @@
+internal enum ViewMode
+{
+    Base64String
+}
