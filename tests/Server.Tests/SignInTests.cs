@@ -1,0 +1,44 @@
+using System.Net;
+
+namespace Server.Tests;
+
+public class SignInTests
+{
+    [Fact]
+    public async Task Administrator_is_let_in_and_wrong_or_missing_credentials_are_refused()
+    {
+        using var server = new TestServer();
+        await server.CreateUserAsync("admin@example.com", "Secret1", administrator: true);
+
+        var response = await server.Client("admin@example.com", "Secret1").GetAsync("ui-api/screenshotsSettings");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("\"enabled\"", await response.Content.ReadAsStringAsync());
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client("admin@example.com", "wrong").GetAsync("ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client("nobody@example.com", "Secret1").GetAsync("ui-api/screenshotsSettings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client().GetAsync("ui-api/screenshotsSettings")).StatusCode);
+    }
+
+    [Fact]
+    public async Task User_archived_by_the_licence_limit_is_refused()
+    {
+        using var server = new TestServer();
+        await server.CreateUserAsync("admin@example.com", "Secret1", administrator: true);
+        await server.CreateUserAsync("second@example.com", "Secret2", administrator: true);
+
+        var response = await server.Client("second@example.com", "Secret2").GetAsync("ui-api/screenshotsSettings");
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task User_outside_administrators_is_forbidden()
+    {
+        using var server = new TestServer();
+        await server.CreateUserAsync("user@example.com", "Secret1", administrator: false);
+
+        var response = await server.Client("user@example.com", "Secret1").GetAsync("ui-api/screenshotsSettings");
+
+        Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+    }
+}
