@@ -4,7 +4,7 @@ namespace Oblatix.ManicTime.Server.PrimaryTeams;
 
 /// <summary>
 /// Runs the primary team update once after a delay. Schedules made while a run is still waiting
-/// join that run; updates run one at a time.
+/// join that run, which then starts at the earliest of their times; updates run one at a time.
 /// </summary>
 public class PrimaryTeamUpdaterScheduler(PrimaryTeamUpdater primaryTeamUpdater)
 {
@@ -13,17 +13,21 @@ public class PrimaryTeamUpdaterScheduler(PrimaryTeamUpdater primaryTeamUpdater)
     private readonly SemaphoreSlim _updateLock = new(1, 1);
     private readonly CancellationTokenSource _stopping = new();
     private readonly HashSet<Task> _runs = new();
-    private bool _isWaiting;
+    private CancellationTokenSource? _waiting;
+    private DateTime _dueTime;
 
     public void Schedule(TimeSpan delay)
     {
         lock (_syncRoot)
         {
-            if (_isWaiting || _stopping.IsCancellationRequested)
+            var dueTime = DateTime.UtcNow + delay;
+            if (_stopping.IsCancellationRequested || (_waiting != null && dueTime >= _dueTime))
                 return;
 
-            _isWaiting = true;
-            var run = RunAsync(delay);
+            _waiting?.Cancel();
+            _waiting = CancellationTokenSource.CreateLinkedTokenSource(_stopping.Token);
+            _dueTime = dueTime;
+            var run = RunAsync(delay, _waiting);
             _runs.Add(run);
             run.ContinueWith(a => { lock (_syncRoot) _runs.Remove(a); }, TaskScheduler.Default);
         }
@@ -44,13 +48,16 @@ public class PrimaryTeamUpdaterScheduler(PrimaryTeamUpdater primaryTeamUpdater)
         await Task.WhenAll(runs).ConfigureAwait(false);
     }
 
-    private async Task RunAsync(TimeSpan delay)
+    private async Task RunAsync(TimeSpan delay, CancellationTokenSource waiting)
     {
         try
         {
-            await Task.Delay(delay, _stopping.Token).ConfigureAwait(false);
+            await Task.Delay(delay, waiting.Token).ConfigureAwait(false);
             lock (_syncRoot)
-                _isWaiting = false;
+            {
+                if (_waiting == waiting)
+                    _waiting = null;
+            }
 
             await _updateLock.WaitAsync(_stopping.Token).ConfigureAwait(false);
             try
