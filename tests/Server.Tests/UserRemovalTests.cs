@@ -2,6 +2,7 @@ using Oblatix.ManicTime.Server.LeaveOfAbsence;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.ManicTime.Server.Mailing;
 using Oblatix.ManicTime.Server.Notifications;
+using Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
 using Oblatix.ManicTime.Server.Settings;
@@ -43,6 +44,8 @@ public class UserRemovalTests : IDisposable
         await _server.Get<ITimelineService>().SaveTimelineAsync(new Timeline("t2", other.UserId, ChangeLogSchemas.Tag, null, []), ct);
         await _server.Get<ServerRoleDatabase>().AddUserToRoleAsync(ServerRoleDatabase.AdministratorsRoleId, user.Username, ct);
         await _server.Get<LeaveService>().SaveAsync(new Leave("l1", user.UserId, "holiday", new DateOnly(2026, 1, 1), new DateOnly(2026, 1, 2)), ct);
+        await _server.Get<LeaveTypeDatabase>().SaveAsync(new LeaveType("holiday", "Holiday"), ct);
+        await _server.Get<TagCombinationListDatabase>().SaveAsync(new TagCombinationList("c1", "Work", ["work"]), ct);
         await _server.Get<NotificationService>().SaveAsync(new Notification("n1", user.UserId, "hi", DateTime.UtcNow), ct);
         await _server.Get<AnnualLeaveDatabase>().SaveAsync(new AnnualLeave("a1", 2026, 20, [new AnnualLeaveUserTag(user.IasId.ToString())]), ct);
         await _server.Get<AnnualLeaveDatabase>().SaveAsync(new AnnualLeave("a2", 2026, 20, [new AnnualLeaveUserTag(other.IasId.ToString())]), ct);
@@ -73,6 +76,8 @@ public class UserRemovalTests : IDisposable
         Assert.Equal(["t2"], (await _server.Get<ITimelineService>().GetTimelinesAsync(ct)).Select(a => a.TimelineKey));
         Assert.All(await _server.Get<ServerRoleDatabase>().GetAllAsync(ct), a => Assert.Empty(a.UserNames));
         Assert.Empty(await _server.Get<LeaveService>().GetAllAsync(ct));
+        Assert.Empty(await _server.Get<LeaveTypeDatabase>().GetAllAsync(ct));
+        Assert.Empty(await _server.Get<TagCombinationListDatabase>().GetAllAsync(ct));
         Assert.Empty(await _server.Get<NotificationService>().GetAllAsync(ct));
         Assert.Equal(["a2"], (await _server.Get<AnnualLeaveDatabase>().GetAllAsync(ct)).Select(a => a.Id));
         Assert.Equal([other.UserId], (await _server.Get<TeamDatabase>().GetAllAsync(ct)).Single().Members.Select(a => a.UserId));

@@ -5,31 +5,13 @@ namespace Oblatix.ManicTime.Server.LeaveOfAbsence;
 public sealed record LeaveType(string Id, string Name);
 
 /// <summary>
-/// The tenant's leave types, as documents.
+/// The tenant's leave types.
 /// </summary>
-public class LeaveTypeDatabase
+public class LeaveTypeDatabase(DocumentDatabase documentDatabase)
+    : DocumentCollection<LeaveType>(documentDatabase, "leave_types", a => a.Id)
 {
-    private const string Collection = "leave_types";
-
-    private readonly DocumentDatabase _documentDatabase;
-
-    public LeaveTypeDatabase(DocumentDatabase documentDatabase)
-    {
-        _documentDatabase = documentDatabase;
-    }
-
-    public Task SaveAsync(LeaveType leaveType, CancellationToken cancellationToken)
-    {
-        return _documentDatabase.SaveAsync(Collection, leaveType.Id, leaveType, cancellationToken);
-    }
-
-    public Task<LeaveType[]> GetAllAsync(CancellationToken cancellationToken)
-    {
-        return _documentDatabase.GetAllAsync<LeaveType>(Collection, cancellationToken);
-    }
-
     public Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
     {
-        return _documentDatabase.DeleteAllAsync(Collection, cancellationToken);
+        return DeleteAllAsync(cancellationToken);
     }
 }

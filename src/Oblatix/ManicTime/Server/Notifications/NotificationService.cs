@@ -5,32 +5,13 @@ namespace Oblatix.ManicTime.Server.Notifications;
 public sealed record Notification(string Id, int UserId, string Message, DateTime CreatedUtc);
 
 /// <summary>
-/// Notifications for users, as documents.
+/// Notifications for users.
 /// </summary>
-public class NotificationService
+public class NotificationService(DocumentDatabase documentDatabase)
+    : DocumentCollection<Notification>(documentDatabase, "notifications", a => a.Id)
 {
-    private const string Collection = "notifications";
-
-    private readonly DocumentDatabase _documentDatabase;
-
-    public NotificationService(DocumentDatabase documentDatabase)
+    public Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
     {
-        _documentDatabase = documentDatabase;
-    }
-
-    public Task SaveAsync(Notification notification, CancellationToken cancellationToken)
-    {
-        return _documentDatabase.SaveAsync(Collection, notification.Id, notification, cancellationToken);
-    }
-
-    public Task<Notification[]> GetAllAsync(CancellationToken cancellationToken)
-    {
-        return _documentDatabase.GetAllAsync<Notification>(Collection, cancellationToken);
-    }
-
-    public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
-    {
-        foreach (var notification in (await GetAllAsync(cancellationToken).ConfigureAwait(false)).Where(a => a.UserId == userId))
-            await _documentDatabase.DeleteAsync(Collection, notification.Id, cancellationToken).ConfigureAwait(false);
+        return DeleteWhereAsync(a => a.UserId == userId, cancellationToken);
     }
 }

@@ -9,29 +9,5 @@ public sealed record AnnualLeaveUserTag(string IasId);
 /// </summary>
 public sealed record AnnualLeave(string Id, int Year, double Days, AnnualLeaveUserTag[] UserTags);
 
-public class AnnualLeaveDatabase
-{
-    private const string Collection = "annual_leaves";
-
-    private readonly DocumentDatabase _documentDatabase;
-
-    public AnnualLeaveDatabase(DocumentDatabase documentDatabase)
-    {
-        _documentDatabase = documentDatabase;
-    }
-
-    public Task SaveAsync(AnnualLeave annualLeave, CancellationToken cancellationToken)
-    {
-        return _documentDatabase.SaveAsync(Collection, annualLeave.Id, annualLeave, cancellationToken);
-    }
-
-    public Task<AnnualLeave[]> GetAllAsync(CancellationToken cancellationToken)
-    {
-        return _documentDatabase.GetAllAsync<AnnualLeave>(Collection, cancellationToken);
-    }
-
-    public Task DeleteAsync(string id, CancellationToken cancellationToken)
-    {
-        return _documentDatabase.DeleteAsync(Collection, id, cancellationToken);
-    }
-}
+public class AnnualLeaveDatabase(DocumentDatabase documentDatabase)
+    : DocumentCollection<AnnualLeave>(documentDatabase, "annual_leaves", a => a.Id);
