@@ -4,6 +4,7 @@ using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Timelines.ChangeLogs;
 using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Server.Tests;
@@ -83,5 +84,23 @@ public class TimelineTests : IDisposable
 
         Assert.StartsWith("Error on timeline t1, Ann, laptop, Tags. System.InvalidOperationException: boom", known);
         Assert.StartsWith("Error on timeline t2. System.InvalidOperationException: boom", unknown);
+    }
+
+    [Fact]
+    public async Task Timeline_lock_gives_up_after_its_timeout_and_keeps_other_timelines_free()
+    {
+        var locks = _server.Get<TimelineLockService>();
+
+        using (await locks.LockTimelineForUpdateAsync("t1", TimeSpan.FromSeconds(1), CancellationToken.None))
+        {
+            await Assert.ThrowsAsync<TimeoutException>(() => locks.LockTimelineForUpdateAsync("t1", TimeSpan.FromMilliseconds(50), CancellationToken.None));
+            using (await locks.LockTimelineForUpdateAsync("t2", TimeSpan.FromMilliseconds(50), CancellationToken.None))
+            {
+            }
+        }
+
+        using (await locks.LockTimelineForUpdateAsync("t1", TimeSpan.FromMilliseconds(50), CancellationToken.None))
+        {
+        }
     }
 }
