@@ -82,7 +82,12 @@ public sealed record ServerUser
             Token = token,
             CookieSecret = cookieSecret,
             LockSecret = lockSecret,
-            Type = type ?? (int)(userType == "Windows" ? Users.UserType.Windows : Users.UserType.Manictime),
+            Type = type ?? userType switch
+            {
+                "ManicTime" => (int)Users.UserType.Manictime,
+                "Windows" => (int)Users.UserType.Windows,
+                _ => 0
+            },
             IasId = Guid.NewGuid(),
             PrimaryTeamId = primaryTeamId
         };
