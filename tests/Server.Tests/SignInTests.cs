@@ -1,3 +1,6 @@
+using Oblatix.ManicTime.Server.Security.ServerRoles;
+using Oblatix.ManicTime.Shared.Users;
+using Server.Shell;
 using System.Net;
 
 namespace Server.Tests;
@@ -40,5 +43,18 @@ public class SignInTests
         var response = await server.Client("user@example.com", "Secret1").GetAsync("ui-api/screenshotsSettings");
 
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task Adding_an_administrator_twice_adds_nothing_twice()
+    {
+        using var server = new TestServer(start: false);
+
+        Assert.True(await AddAdministratorCommand.RunAsync(server.Services, "admin@example.com", "Secret1"));
+        Assert.False(await AddAdministratorCommand.RunAsync(server.Services, "admin@example.com", "Other"));
+
+        var administrators = (await server.Get<ServerRoleDatabase>().GetAllAsync(CancellationToken.None)).Single(a => a.Id == ServerRoleDatabase.AdministratorsRoleId);
+        Assert.Equal(["admin@example.com"], administrators.UserNames);
+        Assert.Single(await server.Get<IUserDatabase>().GetAllUsersAsync(CancellationToken.None));
     }
 }

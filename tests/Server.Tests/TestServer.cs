@@ -3,11 +3,8 @@ using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server;
-using Oblatix.ManicTime.Server.Security.ServerRoles;
-using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.Security;
 using Server.Shell;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -56,18 +53,13 @@ public sealed class TestServer : IDisposable
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
     /// <summary>
-    /// Invites and activates a native user, as addadmin does.
+    /// An active native user, made by the addadmin command or, for others, its first step.
     /// </summary>
-    public async Task CreateUserAsync(string username, string password, bool administrator)
+    public Task CreateUserAsync(string username, string password, bool administrator)
     {
-        var userService = Get<UserService>();
-        var tokenGenerator = Get<TokenGenerator>();
-        var lockSecret = tokenGenerator.Generate();
-        await userService.CreateUserAsync(userService.CreateUserSource(username, lockSecret: lockSecret), CancellationToken.None);
-        await userService.UnlockUserAsync(userService.CreateUserSource(username, password: password,
-            token: tokenGenerator.Generate(), cookieSecret: tokenGenerator.Generate(), lockSecret: lockSecret), CancellationToken.None);
-        if (administrator)
-            await Get<ServerRoleDatabase>().AddUserToRoleAsync(ServerRoleDatabase.AdministratorsRoleId, username, CancellationToken.None);
+        return administrator
+            ? AddAdministratorCommand.RunAsync(Services, username, password)
+            : AddAdministratorCommand.EnsureNativeUserAsync(Services, username, password);
     }
 
     public HttpClient Client(string? username = null, string? password = null)
