@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.ServiceProcess;
 using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.ConsoleWriting;
@@ -26,12 +27,29 @@ switch (arguments.Command)
         break;
     case "addadmin" when arguments.Username != null && arguments.Password != null:
         var services = AutofacConfiguratorFactory.Create(appSettings, arguments).Configure();
-        var added = await AddAdministratorCommand.RunAsync(services, arguments.Username, arguments.Password);
+        bool added;
+        try
+        {
+            added = await AddAdministratorCommand.RunAsync(services, arguments.Username, arguments.Password);
+        }
+        catch (ArgumentException ex)
+        {
+            Console.Error.WriteLine(ex.Message);
+            return 2;
+        }
+
         ConsoleWriter.Info(arguments.Username + (added ? " is now an administrator." : " is already an administrator."));
         return 0;
     default:
         Console.Error.WriteLine("Usage: Server [--json-console] | Server addadmin -u NAME -p PASSWORD");
         return 2;
+}
+
+if (OperatingSystem.IsWindows() && !Environment.UserInteractive)
+{
+    ServiceBase.Run(new WebHostService(webHostController));
+    webHostController.Shutdown();
+    return 0;
 }
 
 var url = webHostController.Initialize<Startup>(arguments, [], start: true);
