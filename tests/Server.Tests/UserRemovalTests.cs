@@ -68,6 +68,7 @@ public class UserRemovalTests : IDisposable
         using (var assignments = await _server.Get<AssignmentUpdaterFactory>().CreateAsync(ct))
         {
             assignments.Add(new Assignment(user.UserId, "work"));
+            assignments.Add(new Assignment(other.UserId, "work"));
             await assignments.CommitAsync(ct);
         }
 
@@ -76,8 +77,8 @@ public class UserRemovalTests : IDisposable
         Assert.Equal(["t2"], (await _server.Get<ITimelineService>().GetTimelinesAsync(ct)).Select(a => a.TimelineKey));
         Assert.All(await _server.Get<ServerRoleDatabase>().GetAllAsync(ct), a => Assert.Empty(a.UserNames));
         Assert.Empty(await _server.Get<LeaveService>().GetAllAsync(ct));
-        Assert.Empty(await _server.Get<LeaveTypeDatabase>().GetAllAsync(ct));
-        Assert.Empty(await _server.Get<TagCombinationListDatabase>().GetAllAsync(ct));
+        Assert.Single(await _server.Get<LeaveTypeDatabase>().GetAllAsync(ct));
+        Assert.Single(await _server.Get<TagCombinationListDatabase>().GetAllAsync(ct));
         Assert.Empty(await _server.Get<NotificationService>().GetAllAsync(ct));
         Assert.Equal(["a2"], (await _server.Get<AnnualLeaveDatabase>().GetAllAsync(ct)).Select(a => a.Id));
         Assert.Equal([other.UserId], (await _server.Get<TeamDatabase>().GetAllAsync(ct)).Single().Members.Select(a => a.UserId));
@@ -86,7 +87,7 @@ public class UserRemovalTests : IDisposable
             Assert.Empty(updater.GetAllRootKeys());
         Assert.False(Directory.Exists(screenshotsDir));
         using (var assignments = await _server.Get<AssignmentUpdaterFactory>().CreateAsync(ct))
-            Assert.Empty(assignments.Assignments);
+            Assert.Equal([other.UserId], assignments.Assignments.Select(a => a.User));
         Assert.Empty(await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(user.UserId) with { IncludeMarkedAsDeleted = true }, ct));
     }
 
@@ -104,8 +105,12 @@ public class UserRemovalTests : IDisposable
         Assert.Equal([kept.UserId], (await _userDatabase.GetAsync(query, ct)).Select(a => a.UserId));
 
         await _userDatabase.SaveAsync(marked, ct);
+        await _server.Get<TeamDatabase>().SaveAsync(new Team(0, "Team", [new TeamMember(marked.UserId, null)]), ct);
+        await _server.Get<ITimelineService>().SaveTimelineAsync(new Timeline("t1", marked.UserId, ChangeLogSchemas.Tag, null, []), ct);
         await userService.RemoveAllDeletedUserReferencesAsync(ct);
         Assert.Equal([kept.UserId], (await _userDatabase.GetAsync(query, ct)).Select(a => a.UserId));
+        Assert.Empty((await _server.Get<TeamDatabase>().GetAllAsync(ct)).Single().Members);
+        Assert.Empty(await _server.Get<ITimelineService>().GetTimelinesAsync(ct));
 
         await _userDatabase.SaveAsync(kept with { Token = "t" }, ct);
         var deactivated = await userService.DeactivateAsync(kept, ct);

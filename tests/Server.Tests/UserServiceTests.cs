@@ -108,11 +108,11 @@ public class UserServiceTests : IDisposable
         var native = await _userService.CreateUserAsync(Source("ann@example.com", lockSecret: "s"), CancellationToken.None);
         var windows = await _userDatabase.SaveAsync(ServerUser.CreateNew("Windows", "S-1-5-21", "DOMAIN\\bob", "Bob"), CancellationToken.None);
 
-        await _userService.ChangeUserEmailAsync(native.UserId, "anna@example.com", CancellationToken.None);
+        await _userService.ChangeUserEmailAsync(native.UserId, "Anna@Example.com", CancellationToken.None);
         await _userService.ChangeUserEmailAsync(windows.UserId, "bob@example.com", CancellationToken.None);
 
         var changed = await StoredAsync("anna@example.com");
-        Assert.Equal("anna@example.com", changed.Username);
+        Assert.Equal("Anna@Example.com", changed.Username);
         var windowsChanged = (await _userDatabase.GetUsersAsync(CancellationToken.None, windows.UserId)).Single();
         Assert.Equal(("DOMAIN\\bob", "S-1-5-21", "bob@example.com"), (windowsChanged.Username, windowsChanged.UserKey, windowsChanged.Email));
         await Assert.ThrowsAsync<NotFoundException>(() => _userService.ChangeUserEmailAsync(999, "x@example.com", CancellationToken.None));

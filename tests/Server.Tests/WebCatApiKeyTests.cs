@@ -22,9 +22,14 @@ public class WebCatApiKeyTests
             await updater.CommitAsync(CancellationToken.None);
         Assert.Equal("two", await provider.GetApiKeyAsync());
         Assert.Equal("two", await provider.GetApiKeyAsync());
+        File.WriteAllText(server.SettingsPath, File.ReadAllText(server.SettingsPath).Replace("\"two\"", "null"));
+        using (var updater = await server.AppSettings.GetUpdaterForGlobalScopeAsync())
+            await updater.CommitAsync(CancellationToken.None);
+        Assert.Null(await provider.GetApiKeyAsync());
 
         var log = string.Concat(Directory.GetFiles(Path.Combine(server.Dir, "Logs")).Select(File.ReadAllText));
         Assert.Equal(2, log.Split("WebCat API key has been set").Length - 1);
+        Assert.Contains("WebCat API key is not set", log);
     }
 
     [Fact]

@@ -39,7 +39,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             var snapshot = user.UserType switch
             {
-                "ManicTime" => user.Update(email, user.DisplayName, email, null),
+                "ManicTime" => user.Update(email, user.DisplayName, email.ToLowerInvariant(), null),
 
                 // for Windows user, only change stored email
                 "Windows" => user.Update(user.Username, user.DisplayName, user.UserKey, email),

@@ -47,9 +47,9 @@ public partial class UserService : IUserService
                     await _annualLeaveDatabase.DeleteAsync(annualLeave.Id, CancellationToken.None).ConfigureAwait(false);
                 }
 
-                // In single-tenant mode the tenant's leave types, tag lists and all assignments
-                // are cleared, not just this user's.
-                if (!_multitenancySettings.Enabled)
+                // In multitenant mode the user is its own tenant, so the tenant's leave types, tag
+                // lists and all assignments are cleared.
+                if (_multitenancySettings.Enabled)
                 {
                     await _leaveTypeDatabase.DeleteAllForTenantAsync(cancellationToken).ConfigureAwait(false);
                     await _tagCombinationListDatabase.DeleteAllForTenantAsync(cancellationToken).ConfigureAwait(false);

@@ -112,7 +112,7 @@ namespace Oblatix.ManicTime.Server.Users
             // identifier rewrites.
             using var lockAcquisition = await _getOrCreateUserLock.AcquireAsync("0", cancellationToken);
 
-            await _userDatabase.RemoveAllDeletedUserReferencesAsync(cancellationToken);
+            await RemoveAllDeletedUserReferences(cancellationToken);
         }
 
         [SupportedOSPlatform("windows")]

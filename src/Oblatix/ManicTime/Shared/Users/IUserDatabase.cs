@@ -24,8 +24,6 @@ public interface IUserDatabase
 
     Task DeleteAsync(int userId, CancellationToken cancellationToken);
 
-    Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken);
-
     Task RunUserDeletionProcessInTransactionAsync(Func<CancellationToken, Task> process, CancellationToken cancellationToken);
 
     Task RemoveUserUniqueIdentifiersAsync(IEnumerable<IUserIdentifierListEntry> entries, CancellationToken cancellationToken);

@@ -74,16 +74,6 @@ public class UserDatabase : IUserDatabase
     }
 
     /// <summary>
-    /// Drops the records of users that are marked as deleted.
-    /// </summary>
-    public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
-    {
-        var users = await GetAsync(UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true }, cancellationToken).ConfigureAwait(false);
-        foreach (var user in users.Where(a => a.Deleted))
-            await DeleteAsync(user.UserId, cancellationToken).ConfigureAwait(false);
-    }
-
-    /// <summary>
     /// Deletion processes run one at a time.
     /// </summary>
     public async Task RunUserDeletionProcessInTransactionAsync(Func<CancellationToken, Task> process, CancellationToken cancellationToken)
