@@ -17,9 +17,9 @@ internal static class HexConverter
 		if (hex == null)
 			return null;
 
-		var result = new byte[hex.Length];
-		for (int i = 0; i < result.Length; i += 2)
-			result[i] = GetHexVal(hex[i]);
+		var result = new byte[hex.Length / 2];
+		for (int i = 0; i < result.Length; i++)
+			result[i] = (byte)((GetHexVal(hex[i * 2]) << 4) + GetHexVal(hex[i * 2 + 1]));
 		return result;
 	}
 

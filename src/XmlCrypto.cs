@@ -435,7 +435,7 @@ internal static class XmlCrypto
         }
         catch (Exception exception)
         {
-            if (!RethrowFileErrors)
+            if (RethrowFileErrors)
             {
                 throw;
             }

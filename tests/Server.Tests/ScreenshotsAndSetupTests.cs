@@ -135,5 +135,7 @@ public class ScreenshotsAndSetupTests
 
         Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=true", null)).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.PostAsync("ui-api/setup", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("ui-api/setup/checkUser?clientUsername=user@example.com")).StatusCode);
     }
 }

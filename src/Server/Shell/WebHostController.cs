@@ -62,7 +62,7 @@ public class WebHostController
 
                 ExecuteAndLogError(() =>
                 {
-                    var cancellationTokenSource = new CancellationTokenSource();
+                    using var cancellationTokenSource = new CancellationTokenSource();
                     cancellationTokenSource.CancelAfter(TimeSpan.FromMinutes(3));
                     _startupServiceController?.StopAllServicesAsync(TimeSpan.FromMinutes(1), cancellationTokenSource.Token).Wait(cancellationTokenSource.Token);
                 });

@@ -30,7 +30,7 @@ public partial class UserService : IUserService
                 throw new ArgumentException("UnlockUser arguments are missing.");
             }
 
-            var serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), CancellationToken.None)
+            var serverUser = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey), cancellationToken)
                 .ConfigureAwait(false))
                 .SingleOrDefault();
             if (serverUser == null || serverUser.LockSecret == null)

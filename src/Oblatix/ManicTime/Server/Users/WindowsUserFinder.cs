@@ -77,7 +77,7 @@ public class WindowsUserFinder : IWindowsUserFinder
         try
         {
             using var principalContext = new PrincipalContext(contextType);
-            var userPrincipal = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
+            using var userPrincipal = UserPrincipal.FindByIdentity(principalContext, securityIdentifier);
             if (userPrincipal != null)
                 return new UserDetails(userPrincipal.DisplayName ?? userPrincipal.Name, userPrincipal.EmailAddress);
         }
