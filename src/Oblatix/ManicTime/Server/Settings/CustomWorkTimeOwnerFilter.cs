@@ -2,10 +2,10 @@ namespace Oblatix.ManicTime.Server.Settings;
 
 public class CustomWorkTimeOwnerFilter
 {
-    public int userId { get; init; }
+    public int UserId { get; init; }
 
     public bool IsOwnedWorkTimeSettings(CustomWorkTime customWorkTime)
     {
-        return customWorkTime.UserId == userId;
+        return customWorkTime.UserId == UserId;
     }
 }

@@ -20,7 +20,7 @@ namespace Oblatix.ManicTime.Server.Users
     {
         public async Task ChangeUserEmailAsync(int userId, string email, CancellationToken cancellationToken)
         {
-            using var t = Profiler.Task("UserService.ChangeUserEmailAsync", null);
+            using var _ = Profiler.Task("UserService.ChangeUserEmailAsync", null);
             var users = await _userDatabase
                 .GetAsync(
                     UserDatabaseQuery
@@ -37,7 +37,7 @@ namespace Oblatix.ManicTime.Server.Users
                 throw new NotFoundException($"User with id {userId} could not be found.");
             }
 
-            var snapshot = user.UserType switch
+            user = user.UserType switch
             {
                 "ManicTime" => user.Update(email, user.DisplayName, email.ToLowerInvariant(), null),
 
@@ -46,8 +46,6 @@ namespace Oblatix.ManicTime.Server.Users
 
                 _ => throw new UserNotFoundException()
             };
-
-            user = snapshot;
 
             if (user.Password != null)
             {
@@ -75,7 +73,7 @@ namespace Oblatix.ManicTime.Server.Users
 
         public async Task<ServerUser> CreateUserAsync(IUserSource manicTimeUser, CancellationToken cancellationToken)
         {
-            using var t = Profiler.Task("UserService.CreateUserAsync", null);
+            using var _ = Profiler.Task("UserService.CreateUserAsync", null);
             var source = (ManicTimeUser)manicTimeUser;
             if (string.IsNullOrEmpty(source.LockSecret) || string.IsNullOrEmpty(source.Username) || !source.ValidateEmail())
             {
@@ -84,7 +82,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             var lockSecretHash = TripleDesCipher.Encrypt(source.LockSecret);
 
-            ServerUser ns = ServerUser.CreateNew(
+            ServerUser newUser = ServerUser.CreateNew(
                    "ManicTime",
                    source.UserKey,
                    source.Username,
@@ -102,11 +100,10 @@ namespace Oblatix.ManicTime.Server.Users
             if (!isUserCountBelowLimit)
             {
                 //Pokud není licence, archivuj uživatele
-                ns = ns.Archive();
+                newUser = newUser.Archive();
             }
 
-            var user = await _userDatabase.SaveAsync(ns, cancellationToken).ConfigureAwait(false);
-            return user;
+            return await _userDatabase.SaveAsync(newUser, cancellationToken).ConfigureAwait(false);
         }
     }
 }

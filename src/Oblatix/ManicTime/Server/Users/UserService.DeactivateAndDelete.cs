@@ -46,7 +46,7 @@ namespace Oblatix.ManicTime.Server.Users
 
         async Task RemoveUserWorkTimesAsync(int userId, CancellationToken cancellationToken)
         {
-            var filter = new CustomWorkTimeOwnerFilter { userId = userId };
+            var filter = new CustomWorkTimeOwnerFilter { UserId = userId };
             var globalAppSettings = _globalAppSettings.GetSnapshot();
             IGlobalAppSettingsUpdater updater;
             // Only OpenIdConnect with multitenancy uses the default updater scope; every other
@@ -65,11 +65,11 @@ namespace Oblatix.ManicTime.Server.Users
             {
                 var customWorkTimes = updater.GetWorkTimeCustomWorkTime();
                 // ToArray fixes the matches before RemoveRange changes the list being filtered.
-                var report = customWorkTimes.Where(filter.IsOwnedWorkTimeSettings).ToArray();
+                var ownedWorkTimes = customWorkTimes.Where(filter.IsOwnedWorkTimeSettings).ToArray();
                 // Commit only when this user owns entries; otherwise nothing is written.
-                if (report.Any())
+                if (ownedWorkTimes.Any())
                 {
-                    customWorkTimes.RemoveRange(report);
+                    customWorkTimes.RemoveRange(ownedWorkTimes);
                     updater.SetWorkTimeCustomWorkTime(customWorkTimes);
                     await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
                 }
@@ -78,7 +78,7 @@ namespace Oblatix.ManicTime.Server.Users
 
         async Task DeleteUserTimelinesAsync(int userId, CancellationToken cancellationToken)
         {
-            var filter = new TimelineFilter { userId = userId };
+            var filter = new TimelineFilter { UserId = userId };
             var timelines = await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false);
             foreach (var timeline in timelines.Where(filter.IsOwnedTimeline))
             {

@@ -37,32 +37,27 @@ public partial class UserService : IUserService
                 // failure leaves the stored user untouched.
                 if (adUser == null)
                 {
-                    var errorMessage = $"User {user.Username} in AD does not exist";
-                    throw new InvalidOperationException(errorMessage);
+                    throw new InvalidOperationException($"User {user.Username} in AD does not exist");
                 }
 
                 if (adUser.DisplayName == null)
                 {
-                    var errorMessage = $"AD field `DisplayName` on user {user.Username} is not set";
-                    throw new InvalidOperationException(errorMessage);
+                    throw new InvalidOperationException($"AD field `DisplayName` on user {user.Username} is not set");
                 }
 
                 if (adUser.EmailAddress == null)
                 {
-                    var errorMessage = $"AD field `EmailAddress` on user {user.Username} is not set";
-                    throw new InvalidOperationException(errorMessage);
+                    throw new InvalidOperationException($"AD field `EmailAddress` on user {user.Username} is not set");
                 }
 
                 if (adUser.GivenName == null)
                 {
-                    var errorMessage = $"AD field `GivenName` on user {user.Username} is not set";
-                    throw new InvalidOperationException(errorMessage);
+                    throw new InvalidOperationException($"AD field `GivenName` on user {user.Username} is not set");
                 }
 
                 if (adUser.Surname == null)
                 {
-                    var errorMessage = $"AD field `Surname` on user {user.Username} is not set";
-                    throw new InvalidOperationException(errorMessage);
+                    throw new InvalidOperationException($"AD field `Surname` on user {user.Username} is not set");
                 }
 
                 // Plain string comparison, so it is case-sensitive. A directory match whose

@@ -14,7 +14,7 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var _ = Profiler.Task($"{nameof(UserService)}.{nameof(GetOrCreateUserAsync)}");
 
-            using var mutex = await _getOrCreateUserLock
+            using var lockAcquisition = await _getOrCreateUserLock
                 .AcquireAsync(UserTypeAndKey.Format(userSource.UserType, userSource.UserKey), cancellationToken)
                 .ConfigureAwait(false);
 
@@ -93,14 +93,14 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var _ = Profiler.Task($"{nameof(UserService)}.{nameof(LockUserAsync)}");
 
-            var user_ = (ManicTimeUser)user;
-            if (string.IsNullOrEmpty(user_.LockSecret))
+            var manicTimeUser = (ManicTimeUser)user;
+            if (string.IsNullOrEmpty(manicTimeUser.LockSecret))
             {
                 throw new ArgumentException("LockUser arguments are missing.");
             }
 
             var existingUsers = await _userDatabase.GetAsync(
-                    UserDatabaseQuery.All.WithUserTypeAndKey(user_.UserType, user_.UserKey),
+                    UserDatabaseQuery.All.WithUserTypeAndKey(manicTimeUser.UserType, manicTimeUser.UserKey),
                     cancellationToken)
                 .ConfigureAwait(false);
 
@@ -109,7 +109,7 @@ namespace Oblatix.ManicTime.Server.Users
             {
                 return null;
             }
-            var newUser =  existingUser.Lock(TripleDesCipher.Encrypt(user_.LockSecret));
+            var newUser =  existingUser.Lock(TripleDesCipher.Encrypt(manicTimeUser.LockSecret));
             return await _userDatabase.SaveAsync(newUser, cancellationToken).ConfigureAwait(false);
         }
     }

@@ -18,21 +18,21 @@ namespace Oblatix.ManicTime.Server.Users
 		public async Task RenameDuplicateUsernames(CancellationToken cancellationToken) {
 			using(Profiler.Task(nameof(UserService) + "." + nameof(this.RenameDuplicateUsernames))) {
 				var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
-				var disabledOrWindowUsers = users.Where(x => x.Type is (int) UserType.Manictime or (int) UserType.Windows);
-                var usernameToDisabledOrWindowsUsers = disabledOrWindowUsers
+				var manicTimeOrWindowsUsers = users.Where(x => x.Type is (int) UserType.Manictime or (int) UserType.Windows);
+                var usernameToManicTimeOrWindowsUsers = manicTimeOrWindowsUsers
 					.GroupBy(x => x.Username, StringComparer.OrdinalIgnoreCase)
 					.ToDictionary(x => x.Key, x => x.ToArray());
-				var result = usernameToDisabledOrWindowsUsers.Where(x => x.Value.Length > 1);
-				foreach (var (username, candidates) in result) {
+				var duplicateUsernames = usernameToManicTimeOrWindowsUsers.Where(x => x.Value.Length > 1);
+				foreach (var (username, candidates) in duplicateUsernames) {
 					var windowsUser = _globalAppSettings.GetSnapshot().AuthenticationType() == "Windows" ? _windowsUserFinder.Find(username) : null;
 
 					var activeUser = windowsUser != null ? (candidates.SingleOrDefault(x => x.UserKey == windowsUser.UserKey) ?? candidates[0]) : candidates[0];
 					int number = 0;
-					foreach (var disabledOrWindowsUser in candidates.Where(x => x != activeUser)) {
-						var newName = disabledOrWindowsUser.Username + "_old" + (number == 0 ? "" : number.ToString());
+					foreach (var duplicateUser in candidates.Where(x => x != activeUser)) {
+						var newName = duplicateUser.Username + "_old" + (number == 0 ? "" : number.ToString());
 
-						ApplicationLog.WriteInfo("User with id " + disabledOrWindowsUser.UserId + " renamed from " + disabledOrWindowsUser.Username + " to " + newName + ".");
-						await _userDatabase.SaveAsync(disabledOrWindowsUser.Update(newName, disabledOrWindowsUser.DisplayName, disabledOrWindowsUser.UserKey), cancellationToken).ConfigureAwait(false);
+						ApplicationLog.WriteInfo("User with id " + duplicateUser.UserId + " renamed from " + duplicateUser.Username + " to " + newName + ".");
+						await _userDatabase.SaveAsync(duplicateUser.Update(newName, duplicateUser.DisplayName, duplicateUser.UserKey), cancellationToken).ConfigureAwait(false);
 						number++;
 					}
 				}

@@ -145,8 +145,7 @@ namespace Oblatix.ManicTime.Server.Users
                     if (_multitenancySettings.AllowMultipleUsernameCasing)
                         return;
 
-                    var findWindowsUser = _windowsUserFinder.FindByMatchingIdentifiersAsync(user, cancellationToken);
-                    var windowsUser = await findWindowsUser;
+                    var windowsUser = await _windowsUserFinder.FindByMatchingIdentifiersAsync(user, cancellationToken);
 
                     if (windowsUser is null)
                     {
@@ -175,13 +174,11 @@ namespace Oblatix.ManicTime.Server.Users
                     var conflictingUniqueIdentifierUsers = originalUserUniqueIdentifiers.Length is 0
                         ? []
                         : await _userDatabase.FindManyAsync(
-                            (IUserEqualToAnyOfUserIdentifiersExpression)(
-                                new UserEqualToAnyOfUserIdentifiersExpression([
-                                    user.Username,
-                                    IUserIdentifier.WindowsIdentity(windowsUser.AccountName),
-                                    .. originalUserUniqueIdentifiers
-                                ])
-                            ),
+                            new UserEqualToAnyOfUserIdentifiersExpression([
+                                user.Username,
+                                IUserIdentifier.WindowsIdentity(windowsUser.AccountName),
+                                .. originalUserUniqueIdentifiers
+                            ]),
                             cancellationToken
                         );
 
@@ -338,14 +335,11 @@ namespace Oblatix.ManicTime.Server.Users
                         using var lockAcquisition =
                             await _getOrCreateUserLock.AcquireAsync("0", CancellationToken.None);
 
-                        // Passing null for CommaJoinedValues builds the filter with no identifier
+                        // Passing null for Values builds the filter with no identifier
                         // values.
                         var windowsUsers = await _userDatabase.GetUsersAsync(
-                            (IUserEqualToAnyOfUserIdentifiersExpression)
-                            (
-                                new UserEqualToAnyOfUserIdentifiersExpression(
-                                    CommaJoinedValues: null
-                                )
+                            new UserEqualToAnyOfUserIdentifiersExpression(
+                                Values: null
                             ),
                             cancellationToken
                         );

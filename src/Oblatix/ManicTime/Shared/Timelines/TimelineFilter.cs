@@ -2,10 +2,10 @@ namespace Oblatix.ManicTime.Shared.Timelines;
 
 public class TimelineFilter
 {
-    public int userId { get; init; }
+    public int UserId { get; init; }
 
     public bool IsOwnedTimeline(Timeline timeline)
     {
-        return timeline.OwnerId == userId;
+        return timeline.OwnerId == UserId;
     }
 }

@@ -7,12 +7,12 @@ namespace Oblatix.ManicTime.Shared.Expressions.Values;
 /// Matches a user whose user name (a string value, case ignored) or one of whose identifying
 /// entries equals any of the values. Without values it matches nobody.
 /// </summary>
-public sealed record UserEqualToAnyOfUserIdentifiersExpression(IEnumerable<object>? CommaJoinedValues)
+public sealed record UserEqualToAnyOfUserIdentifiersExpression(IEnumerable<object>? Values)
     : IUserEqualToAnyOfUserIdentifiersExpression
 {
     public bool Matches(ServerUser user)
     {
-        return CommaJoinedValues?.Any(value => value switch
+        return Values?.Any(value => value switch
         {
             string username => string.Equals(user.Username, username, StringComparison.OrdinalIgnoreCase),
             IUserIdentifierListEntry entry => user.GetIdentifyingEntries().Any(entry.IsSameIdentifier),
