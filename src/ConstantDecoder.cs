@@ -192,20 +192,20 @@ internal class ConstantDecoder
 		{
 			if (stream != null)
 			{
-				((System.IDisposable)stream).Dispose();
+				stream.Dispose();
 			}
 		}
 	}
 
 	public static string GetResourceName()
 	{
-		char[] duv = "%\u0003\u00187".ToCharArray();
-		int num = duv.Length;
+		char[] chars = "%\u0003\u00187".ToCharArray();
+		int num = chars.Length;
 		while ((num = num - 1) >= 0)
 		{
-			duv[num] = (char)(duv[num] ^ 118);
+			chars[num] = (char)(chars[num] ^ 118);
 		}
 
-		return new string(duv);
+		return new string(chars);
 	}
 }

@@ -20,24 +20,20 @@ internal static class TripleDesCipher
     {
         EnsureInitialized();
 
-        using var tripleDesCryptoServiceProvider = TripleDES.Create();
-        using var encryptor = tripleDesCryptoServiceProvider.CreateEncryptor(s_key!, s_initializationVector!);
+        using var tripleDes = TripleDES.Create();
+        using var encryptor = tripleDes.CreateEncryptor(s_key!, s_initializationVector!);
         var value = Encoding.UTF8.GetBytes(source);
-        byte[]? encryptedBytes = encryptor.TransformFinalBlock(value, 0, value.Length);
-        string base64Encoded = Convert.ToBase64String(encryptedBytes);
-        return base64Encoded;
+        return Convert.ToBase64String(encryptor.TransformFinalBlock(value, 0, value.Length));
     }
 
     internal static string Decrypt(string source)
     {
         EnsureInitialized();
 
-        using var tripleDesCryptoServiceProvider = TripleDES.Create();
-        using var decryptor = tripleDesCryptoServiceProvider.CreateDecryptor(s_key!, s_initializationVector!);
+        using var tripleDes = TripleDES.Create();
+        using var decryptor = tripleDes.CreateDecryptor(s_key!, s_initializationVector!);
         var value = Convert.FromBase64String(source);
-        var decryptedBytes = decryptor.TransformFinalBlock(value, 0, value.Length);
-        string base64Encoded = Encoding.UTF8.GetString(decryptedBytes);
-        return base64Encoded;
+        return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(value, 0, value.Length));
     }
 
     private static void EnsureInitialized()

@@ -20,13 +20,13 @@ internal static class XmlCrypto
 
     public static string ComputeBucketKey(string password)
     {
-        int XOR = (password == null ? 0 : GetPasswordHash(password)) % ConstantDecoder.GetInt(25);
-        XOR = Math.Abs(XOR);
+        int bucket = (password == null ? 0 : GetPasswordHash(password)) % ConstantDecoder.GetInt(25);
+        bucket = Math.Abs(bucket);
 
-        return XOR.ToString(CultureInfo.InvariantCulture);
+        return bucket.ToString(CultureInfo.InvariantCulture);
     }
 
-    public static string StripCharacters(string base64String, string XOR)
+    public static string StripCharacters(string base64String, string charactersToStrip)
     {
         if (base64String == null)
         {
@@ -35,10 +35,10 @@ internal static class XmlCrypto
 
         System.Text.StringBuilder stringBuilder = new();
 
-        for (int XORIndex = 0; XORIndex < base64String.Length; XORIndex += 1)
+        for (int index = 0; index < base64String.Length; index += 1)
         {
-            char original = base64String[XORIndex];
-            if (XOR.IndexOf(original, 0) < 0)
+            char original = base64String[index];
+            if (charactersToStrip.IndexOf(original, 0) < 0)
             {
                 stringBuilder.Append(original);
             }
@@ -52,8 +52,7 @@ internal static class XmlCrypto
     public static byte[] ReadBase64Element(System.Xml.XmlReader xmlReader)
     {
         string base64String = xmlReader.ReadElementString();
-        return Convert.FromBase64String(StripCharacters(base64String,
-            "23456789ABCDEFGHJKLMNPQRSTUVWXYZ"));
+        return Convert.FromBase64String(StripCharacters(base64String, _base32CharSet));
     }
 
     // Decodes a Base64 encoded string value that has been
@@ -62,8 +61,7 @@ internal static class XmlCrypto
     public static byte[] ReadNamedBase64Element(System.Xml.XmlReader xmlReader, string localName)
     {
         string base64String = xmlReader.ReadElementString(localName);
-        return Convert.FromBase64String(StripCharacters(base64String,
-            "23456789ABCDEFGHJKLMNPQRSTUVWXYZ"));
+        return Convert.FromBase64String(StripCharacters(base64String, _base32CharSet));
     }
 
     // Writes a Base64 encoded string value that has been
@@ -119,38 +117,37 @@ internal static class XmlCrypto
         RSA.ImportParameters(RSAKeyInfo);
     }
 
-    public static string ToColonHex(byte[] byteArray)
+    public static string ToHex(byte[] byteArray)
     {
 
-        System.Text.StringBuilder shortBase64String = new();
+        System.Text.StringBuilder hexString = new();
         for (int ByteIndex = 0; ByteIndex < byteArray.Length; ByteIndex += 1)
         {
             if (ByteIndex > 0)
             {
                 if (ByteIndex % 2 == 0)
                 {
-                    shortBase64String.Append("\r\n");
+                    hexString.Append("\r\n");
                 }
             }
-            shortBase64String.Append(byteArray[ByteIndex].ToString("x2", CultureInfo.InvariantCulture));
+            hexString.Append(byteArray[ByteIndex].ToString("x2", CultureInfo.InvariantCulture));
         }
-        return (shortBase64String.ToString());
+        return (hexString.ToString());
     }
-    public static byte[] FromColonHex(string shortBase64String)
+    public static byte[] FromHex(string hexString)
     {
-        shortBase64String = StripCharacters(shortBase64String,
-          "23456789ABCDEFGHJKLMNPQRSTUVWXYZ");
+        hexString = StripCharacters(hexString, _base32CharSet);
 
-        if (shortBase64String != null && shortBase64String.Length % 2 == 0)
+        if (hexString != null && hexString.Length % 2 == 0)
         {
-            byte[] byteArray = new Byte[IdentityInt(shortBase64String.Length / 2)];
-            string HexString;
-            int HexStringIndex = 0;
-            for (int ByteIndex = 0; ByteIndex < shortBase64String.Length; HexStringIndex += 1)
+            byte[] byteArray = new Byte[IdentityInt(hexString.Length / 2)];
+            string hexPair;
+            int byteIndex = 0;
+            for (int charIndex = 0; charIndex < hexString.Length; byteIndex += 1)
             {
-                HexString = shortBase64String.Substring(ByteIndex, 2);
-                byteArray[HexStringIndex] = byte.Parse(HexString, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                ByteIndex += 2;
+                hexPair = hexString.Substring(charIndex, 2);
+                byteArray[byteIndex] = byte.Parse(hexPair, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                charIndex += 2;
             }
             return (byteArray);
 
@@ -188,7 +185,7 @@ internal static class XmlCrypto
                 current = (byte)(((byte)(byteArray[ByteIndex] << (8 - bitPosition))) >> 3);
                 bitPosition += 5;
             }
-            base32String.Append(_base64CharSet[current]);
+            base32String.Append(_base32CharSet[current]);
 
             int groupLength = base32String.Length + 1;
             if (groupLength > 0 && groupLength % 5 == 0)
@@ -205,8 +202,7 @@ internal static class XmlCrypto
 
     public static byte[] FromBase32(string serializedByteArrayString)
     {
-        serializedByteArrayString = StripCharacters(serializedByteArrayString,
-          "23456789ABCDEFGHJKLMNPQRSTUVWXYZ");
+        serializedByteArrayString = StripCharacters(serializedByteArrayString, _base32CharSet);
         serializedByteArrayString = serializedByteArrayString.ToUpper();
 
         int bufferLength = serializedByteArrayString.Length * 5 / 8;
@@ -214,13 +210,13 @@ internal static class XmlCrypto
 
         if (serializedByteArrayString.Length < 3)
         {
-            byteArray[0] = (byte)(_base64CharSet.IndexOf(serializedByteArrayString[0])
-              | (_base64CharSet.IndexOf(serializedByteArrayString[1]) << 5));
+            byteArray[0] = (byte)(_base32CharSet.IndexOf(serializedByteArrayString[0])
+              | (_base32CharSet.IndexOf(serializedByteArrayString[1]) << 5));
             return byteArray;
         }
 
-        int Remainder = _base64CharSet.IndexOf(serializedByteArrayString[0])
-          | (_base64CharSet.IndexOf(serializedByteArrayString[1]) << 5);
+        int Remainder = _base32CharSet.IndexOf(serializedByteArrayString[0])
+          | (_base32CharSet.IndexOf(serializedByteArrayString[1]) << 5);
         int bitCount = 10;
         int charIndex = 2;
         for (int ByteIndex = 0; ByteIndex < byteArray.Length; ByteIndex += 1)
@@ -230,7 +226,7 @@ internal static class XmlCrypto
             bitCount -= 8;
             for (; (bitCount < 8) && (charIndex < serializedByteArrayString.Length); bitCount += 5)
             {
-                Remainder |= (_base64CharSet.IndexOf(serializedByteArrayString[charIndex++]) << bitCount);
+                Remainder |= (_base32CharSet.IndexOf(serializedByteArrayString[charIndex++]) << bitCount);
             }
         }
         return byteArray;
@@ -244,7 +240,7 @@ internal static class XmlCrypto
         }
         else
         {
-            return ToColonHex(byteArray);
+            return ToHex(byteArray);
         }
     }
     public static byte[] DecodeText(string serializedByteArrayString, ViewMode encoding)
@@ -255,7 +251,7 @@ internal static class XmlCrypto
         }
         else
         {
-            return FromColonHex(serializedByteArrayString);
+            return FromHex(serializedByteArrayString);
         }
     }
 
@@ -524,6 +520,6 @@ internal static class XmlCrypto
         }
         return hash;
     }
-    private const string _base64CharSet =
+    private const string _base32CharSet =
     "23456789ABCDEFGHJKLMNPQRSTUVWXYZ";
 }

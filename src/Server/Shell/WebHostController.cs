@@ -79,11 +79,11 @@ public class WebHostController
         }
     }
 
-    private void ExecuteAndLogError(Action a)
+    private void ExecuteAndLogError(Action action)
     {
         try
         {
-            a();
+            action();
         }
         catch (Exception ex)
         {

@@ -17,16 +17,16 @@ public class ErrorHelper
 
     public async Task<string?> CreateTimelineErrorMessageAsync(Exception ex, string timelineKey, CancellationToken cancellationToken)
     {
-        var tuple = await CreateTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
-        if (tuple == null)
+        var details = await GetTimelineDetailsAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+        if (details == null)
         {
             return $"Error on timeline {timelineKey}. {ex}";
         }
 
-        return $"Error on timeline {tuple.Item1}, {tuple.Item2}, {tuple.Item3}, {tuple.Item4}. {ex}";
+        return $"Error on timeline {details.Item1}, {details.Item2}, {details.Item3}, {details.Item4}. {ex}";
     }
 
-    private async Task<Tuple<string, string, string, string>?> CreateTimelineAsync(string timelineKey, CancellationToken cancellationToken)
+    private async Task<Tuple<string, string, string, string>?> GetTimelineDetailsAsync(string timelineKey, CancellationToken cancellationToken)
     {
         try
         {

@@ -49,11 +49,11 @@ public static class LegacyEntityTextDataHelper
     public static string? GetTextDataFromActivity(
         string schemaName,
         string entityTypeName,
-        int? relactedActivityId,
+        int? relatedActivityId,
         string? activityNotes,
         ExpandoObject? other)
     {
-        return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+        return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
     }
 
     public static string? GetTextDataFromGroup(
@@ -70,13 +70,13 @@ public static class LegacyEntityTextDataHelper
     private static string? GetTextData(
         string schemaName,
         string entityTypeName,
-        int? relactedActivityId,
+        int? relatedActivityId,
         string? activityNotes,
         ExpandoObject? other)
     {
         if (other == null || !other.Any())
         {
-            if (relactedActivityId == null && activityNotes == null)
+            if (relatedActivityId == null && activityNotes == null)
             {
                 return null;
             }
@@ -91,9 +91,9 @@ public static class LegacyEntityTextDataHelper
 
         var newOther = other as IEnumerable<KeyValuePair<string, object?>> ?? [];
 
-        if (relactedActivityId != null)
+        if (relatedActivityId != null)
         {
-            newOther = newOther.Append(new KeyValuePair<string, object?>("RelatedActivityId", relactedActivityId.Value));
+            newOther = newOther.Append(new KeyValuePair<string, object?>("RelatedActivityId", relatedActivityId.Value));
         }
 
         if (activityNotes != null)

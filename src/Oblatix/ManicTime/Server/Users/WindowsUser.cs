@@ -45,10 +45,9 @@ public class WindowsUser : IUserSource
         var userDetailsTask = _getUserDetailsBySidAsync?.Invoke(UserKey, cancellationToken);
         // WaitAsync throws TimeoutException or cancels when its limit is hit, but the lookup it
         // waits on keeps running.
-        UserDetails? userDetails = userDetailsTask != null
+        return userDetailsTask != null
             ? await userDetailsTask.WaitAsync(timeout, cancellationToken).ConfigureAwait(false)
             : default;
-        return userDetails;
     }
 
     public Task<IUserIdentifierListEntry[]> ToUserIdentifiersAsync()

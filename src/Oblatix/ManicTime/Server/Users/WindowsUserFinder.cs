@@ -51,8 +51,8 @@ public class WindowsUserFinder : IWindowsUserFinder
             {
                 // The local machine is asked before the domain; the first result that has a name
                 // wins.
-                var contextsChronologically = new[] { ContextType.Machine, ContextType.Domain };
-                foreach (var contextType in contextsChronologically)
+                var contextTypes = new[] { ContextType.Machine, ContextType.Domain };
+                foreach (var contextType in contextTypes)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     var userDetails = GetUserDetails(securityIdentifier, contextType);
@@ -96,9 +96,8 @@ public class WindowsUserFinder : IWindowsUserFinder
         {
             // Unmapped SIDs give null; other translation errors reach the caller.
             var account = identityReference.Translate(typeof(NTAccount));
-            var result = new WindowsUser(identityReference.ToString(),
+            return new WindowsUser(identityReference.ToString(),
                 account.Value, GetUserDetailsAsync);
-            return result;
         }
         catch (IdentityNotMappedException)
         {

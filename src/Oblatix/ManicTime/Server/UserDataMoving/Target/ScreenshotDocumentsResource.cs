@@ -17,13 +17,13 @@ public class ScreenshotDocumentsResource
     /// Each argument goes straight into its matching property; nothing is validated.
     /// </summary>
     public static ScreenshotDocumentsResource Create(
-        string? OpenIdConnectUserId,
+        string? openIdConnectUserId,
         string environmentId,
         DateTimeOffset screenshotTime, long sequence)
     {
         return new ScreenshotDocumentsResource()
         {
-          OpenIdConnectUserId = OpenIdConnectUserId, EnvironmentId = environmentId, ScreenshotTime = screenshotTime, Sequence = sequence,  
+          OpenIdConnectUserId = openIdConnectUserId, EnvironmentId = environmentId, ScreenshotTime = screenshotTime, Sequence = sequence,  
         };
     }
 }

@@ -23,8 +23,7 @@ public class VisibleUsersChecker
     
     public async Task<ServerUser[]> GetAllUsersVisibleToCurrentUserAsync(CancellationToken cancellationToken = default)
     {
-        var users = await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
-        return users;
+        return await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<ServerUser[]> GetUsersVisibleToCurrentUserAsync(int[]? userIdsToCheck,

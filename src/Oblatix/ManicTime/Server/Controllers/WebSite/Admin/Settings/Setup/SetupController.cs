@@ -41,11 +41,11 @@ public class SetupController : Controller
         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
 
         var globalAppSettings = _globalAppSettings.GetSnapshot();
-        var configString= GetDeploymentContent(globalAppSettings);
+        var deploymentFile = GetDeploymentContent(globalAppSettings);
 
-        DeploymentFileHelper.ThrowIfNotAuthorized(configString, true);
+        DeploymentFileHelper.ThrowIfNotAuthorized(deploymentFile, true);
 
-        return configString;
+        return deploymentFile;
     }
 
     [Authorize]
@@ -74,21 +74,21 @@ public class SetupController : Controller
                 return (user == null) ? ClientValidStatus.Invalid : ClientValidStatus.Ok;
             }
 
-            var data = clientUsername.Split("\\");
+            var domainAndUsername = clientUsername.Split("\\");
 
-            if (data.Length != 2)
+            if (domainAndUsername.Length != 2)
             {
                 return ClientValidStatus.Invalid;
             }
 
             if (!updateClientPassword)
             {
-                var settings = GetDeploymentContent(_globalAppSettings.GetSnapshot());
-                DeploymentFileHelper.ThrowIfNotAuthorized(settings, false);
-                clientPassword = settings?.Server?.Password;
+                var deploymentFile = GetDeploymentContent(_globalAppSettings.GetSnapshot());
+                DeploymentFileHelper.ThrowIfNotAuthorized(deploymentFile, false);
+                clientPassword = deploymentFile?.Server?.Password;
             }
 
-            return CheckWindowsUser(data[0], data[1], clientPassword) ? ClientValidStatus.Ok : ClientValidStatus.WrongPassword;
+            return CheckWindowsUser(domainAndUsername[0], domainAndUsername[1], clientPassword) ? ClientValidStatus.Ok : ClientValidStatus.WrongPassword;
         }
         catch (Exception ex)
         {
@@ -106,13 +106,13 @@ public class SetupController : Controller
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
         
-        var configFile = GetDeploymentContent(_globalAppSettings.GetSnapshot());
-        configFile ??= new DeploymentFileDto();
-        configFile.Server ??= new();
-        configFile.Server.Url ??= $"{Request.Scheme}://{Request.Host}";
-        configFile._override = "forbid";
+        var deploymentFile = GetDeploymentContent(_globalAppSettings.GetSnapshot());
+        deploymentFile ??= new DeploymentFileDto();
+        deploymentFile.Server ??= new();
+        deploymentFile.Server.Url ??= $"{Request.Scheme}://{Request.Host}";
+        deploymentFile._override = "forbid";
         
-        return Json(configFile, new JsonSerializerSettings { Formatting = Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, ContractResolver = new CamelCasePropertyNamesContractResolver() });
+        return Json(deploymentFile, new JsonSerializerSettings { Formatting = Formatting.Indented, NullValueHandling = NullValueHandling.Ignore, ContractResolver = new CamelCasePropertyNamesContractResolver() });
     }
     
     private static DeploymentFileDto? GetDeploymentContent(IGlobalAppSettingsSnapshot globalAppSettings)
