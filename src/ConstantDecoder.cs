@@ -26,7 +26,7 @@ internal class ConstantDecoder
 
 		private ArrayTables()
 		{
-			System.IO.Stream stream = StreamWrapper.zcv(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(NameProvider()));
+			System.IO.Stream stream = StreamWrapper.Wrap(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(NameProvider()));
 			ReadTables(stream);
 		}
 
@@ -183,7 +183,7 @@ internal class ConstantDecoder
 
 	public static Array LoadArray(byte[] data)
 	{
-		System.IO.Stream stream = StreamWrapper.zcv(new System.IO.MemoryStream(data));
+		System.IO.Stream stream = StreamWrapper.Wrap(new System.IO.MemoryStream(data));
 		try
 		{
 			return ArrayTables.ReadArray(stream);

@@ -2,7 +2,7 @@
 // as it is, undecoded.
 internal static class StreamWrapper
 {
-    internal static Stream zcv(Stream stream)
+    internal static Stream Wrap(Stream stream)
     {
         return stream;
     }

@@ -435,8 +435,8 @@ internal static class XmlCrypto
             {
                 throw;
             }
-            string message = string.Format(DiagnosticMessages.xbo, exception.Message, fileName);
-            WriteTrace(DiagnosticMessages.xbp, message);
+            string message = string.Format(DiagnosticMessages.FileDeleteFailedFormat, exception.Message, fileName);
+            WriteTrace(DiagnosticMessages.TraceCategory, message);
         }
     }
 

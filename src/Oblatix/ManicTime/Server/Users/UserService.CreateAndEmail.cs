@@ -92,7 +92,7 @@ namespace Oblatix.ManicTime.Server.Users
                    null,
                    null,
                    lockSecretHash,
-                   1,
+                   (int)UserType.Manictime,
                    null
                    );
 

@@ -56,7 +56,7 @@ public class CloudWebCatApiKeyProvider :
         _appSettingsSubscription.Dispose();
     }
 
-    private void OnAppSettingsChanged(IGlobalAppSettingsSnapshot a)
+    private void OnAppSettingsChanged(IGlobalAppSettingsSnapshot snapshot)
     {
         lock (_syncRoot)
         {
